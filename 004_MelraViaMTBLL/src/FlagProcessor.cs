@@ -752,9 +752,9 @@ namespace MelraVia.MT.BLL
 
         public enum SpecialFlags
         {
-            Flag70 = 70,
-            Flag300 = 300,
-            Flag80 = 80,
+            PopupLocationNumberOverride = 70,
+            ShowItemTypeCountAtLocation = 300,
+            PopupTagValueIfRequiredOnScan = 80,
             Flag33 = 33,
             Flag55_AssignAllChildrenToSelectedLocation = 55
         }

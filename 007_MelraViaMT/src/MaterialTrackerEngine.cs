@@ -278,7 +278,7 @@ namespace MelraVia.MT
             this.shuttingDown = false;
 
             // must be here before Load() for unit testing
-            Comm.InitiateCommController(CommController.InitiateSections.DeviceAccess);
+            Comm.InitiateCommController(CommController.InitiateSections.DataAccessLayerSection);
             da.DataAccessLayer = Comm.DeviceAccessLayer;
 
             dalLogger = OnDalLogger;
@@ -291,7 +291,7 @@ namespace MelraVia.MT
             Comm.CFG.RestClientBaseAddress = da.DeviceConfigurationRecord.ServerURI;
 
             da.SetupData();
-            Comm.InitiateCommController(CommController.InitiateSections.Other);
+            Comm.InitiateCommController(CommController.InitiateSections.RESTLayerSection);
 
             // Use ElecionID from the configuration record. 
             // If the element does not exist, use the first one in the list.

@@ -316,7 +316,7 @@ namespace MelraVia.MT
                         AddChildItemsNotInListHavingDifferentLocation(sit.itemReference, bag_items);
                     }
 
-                    if (FlagProcessor.HasSpecialFlag(action, FlagProcessor.SpecialFlags.SetLocIfParent))
+                    if (FlagProcessor.HasSpecialFlag(action, FlagProcessor.SpecialFlags.Flag55_AssignAllChildrenToSelectedLocation))
                     {
                         AddChildItemsNotInList(sit.itemReference, bag_items);
                     }

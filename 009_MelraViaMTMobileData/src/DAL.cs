@@ -1228,7 +1228,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                SqliteDataReader rdr = GetSQLReader("");
+                SqliteDataReader rdr;
 
                 if (LookupKey is int)
                 {

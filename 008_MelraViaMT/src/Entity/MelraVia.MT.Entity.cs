@@ -30,7 +30,7 @@ namespace MelraVia.MT.Entity
         /// as InnerException. sourceException must not be null, since its stack trace is read
         /// below.
         /// </summary>
-        public MelraViaException(Exception sourceException, string[] infoOptional) : base("MelraVia Exception", sourceException)
+        public MelraViaException(Exception sourceException, params string[] infoOptional) : base("MelraVia Exception", sourceException)
         {
             // A null info array is allowed and simply leaves the list empty.
             if (infoOptional != null)
@@ -115,21 +115,17 @@ namespace MelraVia.MT.Entity
 
     public class DiagnosticTransaction
     {
-        /// <summary>
-        /// Write-only members like this one can be set by callers but read only inside the class,
-        /// for instance by reflection-based serialization.
-        /// </summary>
-        public int DeviceID { set; private get; }
-        public string Name { set; private get; }
-        public string ServerURI { set; private get; }
-        public string OS { set; private get; }
-        public string OSVersion { set; private get; }
-        public string DB { set; private get; }
-        public string DBVersion { set; private get; }
-        public string MTVersion { set; private get; }
-        public string MTDBVersion { set; private get; }
-        public string AppLoaderVersion { set; private get; }
-        public int CurrentUser { set; private get; }
+        public int DeviceID { get; set; }
+        public string Name { get; set; }
+        public string ServerURI { get; set; }
+        public string OS { get; set; }
+        public string OSVersion { get; set; }
+        public string DB { get; set; }
+        public string DBVersion { get; set; }
+        public string MTVersion { get; set; }
+        public string MTDBVersion { get; set; }
+        public string AppLoaderVersion { get; set; }
+        public int CurrentUser { get; set; }
     }
 
     public class DownloadDetailTransaction
@@ -142,56 +138,52 @@ namespace MelraVia.MT.Entity
 
     public class AssetTransaction
     {
-        public int DeviceID { set; private get; }
+        public int DeviceID { get; set; }
         public int ElectionID { get; set; }
-        public int UserID { set; private get; }
+        public int UserID { get; set; }
         public int ParentID { get; set; }
         public int ItemID { get; set; }
         public int AssignedToLocation { get; set; }
         public int PhysicalLocation { get; set; }
         public int StatusID { get; set; }
-        public int ActionID { set; private get; }
+        public int ActionID { get; set; }
         public string Seal1 { get; set; }
         public string Seal2 { get; set; }
         public string Seal3 { get; set; }
         public string Seal4 { get; set; }
         public DateTime ScanDate { get; set; }
         public DateTime VerifyDate { get; set; }
-        public DateTime CreatedOn { set; private get; }
-        public string Data { set; private get; }
+        public DateTime CreatedOn { get; set; }
+        public string Data { get; set; }
     }
 
     public class LogTransaction
     {
-        public int DeviceID { set; private get; }
-        public int UserID { set; private get; }
-        public int LogType { set; private get; }
-        public DateTime Timestamp { set; private get; }
-        public string Description { set; private get; }
+        public int DeviceID { get; set; }
+        public int UserID { get; set; }
+        public int LogType { get; set; }
+        public DateTime Timestamp { get; set; }
+        public string Description { get; set; }
     }
 
     public class ElectionTransaction
     {
-        /// <summary>
-        /// Read-only with private fields, so values can only arrive through reflection or
-        /// serialization, never through ordinary code.
-        /// </summary>
-        public int ElectionID { get { return _electionID; } }
-        public string Name { get { return _name; } }
+        public int ElectionID { get { return _electionID; } set { _electionID = value; } }
+        public string Name { get { return _name; } set { _name = value; } }
         private int _electionID; private string _name;
     }
 
     public class ElectionLocationTransaction
     {
-        public int ElectionID { get { return _electionID; } }
-        public int LocationID { get { return _locationID; } }
+        public int ElectionID { get { return _electionID; } set { _electionID = value; } }
+        public int LocationID { get { return _locationID; } set { _locationID = value; } }
         private int _electionID; private int _locationID;
     }
 
     public class ElectionLocationGroupTransaction
     {
-        public int ElectionID { get { return _electionID; } }
-        public int LocationGroupID { get { return _locationGroupID; } }
+        public int ElectionID { get { return _electionID; } set { _electionID = value; } }
+        public int LocationGroupID { get { return _locationGroupID; } set { _locationGroupID = value; } }
         private int _electionID; private int _locationGroupID;
     }
 
@@ -200,8 +192,8 @@ namespace MelraVia.MT.Entity
         public int ID { get; set; }
         public int ItemID { get; set; }
         public string Value { get; set; }
-        public int MoveFromLocation { set; private get; }
-        public int MoveToLocation { set; private get; }
+        public int MoveFromLocation { get; set; }
+        public int MoveToLocation { get; set; }
     }
 
     /// <summary>
