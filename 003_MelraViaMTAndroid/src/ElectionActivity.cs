@@ -6,7 +6,7 @@ using Android.OS;
 using Android.Util;
 
 using MelraVia.MT.Entity;
-using MelraVia.MT.Engine;
+using MelraVia.MT;
 
 namespace MelraVia.MT.Android
 {

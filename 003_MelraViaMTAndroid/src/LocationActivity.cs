@@ -7,7 +7,7 @@ using Android.Util;
 using Android.Views;
 
 using MelraVia.MT.Entity;
-using MelraVia.MT.Engine;
+using MelraVia.MT;
 
 namespace MelraVia.MT.Android
 {

@@ -1,13 +1,13 @@
 namespace MelraVia.MT.Android
 {
-    using Android.App;
-    using Android.Content;
-    using Android.OS;
-    using Android.Runtime;
-    using Android.Views;
-    using Android.Widget;
-    using Android.Util;
-    using Android.Content.PM;
+    using global::Android.App;
+    using global::Android.Content;
+    using global::Android.OS;
+    using global::Android.Runtime;
+    using global::Android.Views;
+    using global::Android.Widget;
+    using global::Android.Util;
+    using global::Android.Content.PM;
 
     /// <summary>
     /// Screen that lists location groups; picking one sets the current group and opens the location

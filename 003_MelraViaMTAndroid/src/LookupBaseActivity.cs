@@ -1,14 +1,14 @@
 namespace MelraVia.MT.Android
 {
-    using Android.App;
-    using Android.Content;
-    using Android.Runtime;
-    using Android.Views;
-    using Android.Widget;
-    using Android.OS;
+    using global::Android.App;
+    using global::Android.Content;
+    using global::Android.Runtime;
+    using global::Android.Views;
+    using global::Android.Widget;
+    using global::Android.OS;
     using System.Linq;
-    using Android.Util;
-    using Android.Content.PM;
+    using global::Android.Util;
+    using global::Android.Content.PM;
 
     /// <summary>
     /// Shared lookup screen: the typed barcode is added to the cart and the result shown;

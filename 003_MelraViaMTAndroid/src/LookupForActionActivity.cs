@@ -1,12 +1,12 @@
 namespace MelraVia.MT.Android
 {
-    using Android.App;
-    using Android.OS;
-    using Android.Widget;
+    using global::Android.App;
+    using global::Android.OS;
+    using global::Android.Widget;
     using System;
     using System.Linq;
-    using Android.Util;
-    using Android.Content.PM;
+    using global::Android.Util;
+    using global::Android.Content.PM;
 
     /// <summary>
     /// Lookup made while performing an action: a found asset closes the screen, an unknown one may
@@ -33,7 +33,7 @@ namespace MelraVia.MT.Android
                 EditText barcodeControl = FindViewById<EditText>(Resource.Id.txtBarcode);
                 string barcode = barcodeControl.Text;
                 TextView lookupMessage = FindViewById<TextView>(Resource.Id.lblMessage);
-                lookupMessage.Visibility = Android.Views.ViewStates.Visible;
+                lookupMessage.Visibility = global::Android.Views.ViewStates.Visible;
                 //puts asset found into shopping bag (or repeated assets count)
                 if (AddItemToCart(barcode))
                 {

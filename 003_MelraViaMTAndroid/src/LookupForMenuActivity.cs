@@ -1,12 +1,12 @@
 namespace MelraVia.MT.Android
 {
-	using Android.App;
-	using Android.OS;
-	using Android.Widget;
+	using global::Android.App;
+	using global::Android.OS;
+	using global::Android.Widget;
     using MelraVia.MT.Entity;
 	using System;
-    using Android.Util;
-    using Android.Content.PM;
+    using global::Android.Util;
+    using global::Android.Content.PM;
 
     /// <summary>
     /// Lookup from the menu: shows the asset's details and adds nothing to the cart.
@@ -47,7 +47,7 @@ namespace MelraVia.MT.Android
 					else
 					{
 						isItemAdded = false;
-						lookupMessage.Visibility = Android.Views.ViewStates.Visible;
+						lookupMessage.Visibility = global::Android.Views.ViewStates.Visible;
 						lookupMessage.Text = "Barcode not found";
 					}
 				}

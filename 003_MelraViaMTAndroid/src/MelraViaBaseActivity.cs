@@ -10,7 +10,7 @@ using Android.Views;
 using Android.Widget;
 
 using MelraVia.MT.Entity;
-using MelraVia.MT.Engine;
+using MelraVia.MT;
 using MelraVia.MT.Android.Wrappers;
 
 namespace MelraVia.MT.Android
@@ -448,8 +448,8 @@ namespace MelraVia.MT.Android
 		/// </summary>
 		protected virtual void ResetCart()
 		{
-			// KeepAsset is passed to Clear, and the engine cache is then cleared as well.
-			MTApp.Engine.ShoppingBag.Clear(ScannerDevice.ClearShoppingBagOptions.KeepAsset);
+			// KeepItems is passed to Clear, and the engine cache is then cleared as well.
+			MTApp.Engine.ShoppingBag.Clear(ScannerDevice.ClearShoppingBagOptions.KeepItems);
 			MTApp.Engine.ClearCache();
 		}
 		

@@ -49,11 +49,8 @@ namespace MelraVia.MT.Android
             {
                 SetContentView(Resource.Layout.MenuPage);
 
-                // Must run before the title is set: with exactly one event it selects that event,
-                // so CurrentEvent below is not left unset.
+                // Sets the title too: the event's name with exactly one event, else MAIN MENU.
                 this.PopulateEvents();
-
-                SetFormTitle(MTApp.Engine.CurrentEvent.Name);
 
                 MelraviaApp.Instance.CurrentActivity = this;
 
@@ -203,7 +200,7 @@ namespace MelraVia.MT.Android
                         MaterialTrackerEngine.NavigateOption navigo = MTApp.Engine.CanNavigate(action);
                         // Actions that need a location go to the lookup screen first; all others
                         // open ActionActivity directly.
-                        if (navigo == MaterialTrackerEngine.NavigateOption.LOCATION)
+                        if (navigo == MaterialTrackerEngine.NavigateOption.ToLookupScreen)
                         {
                             Intent lookupIntent = new Intent(this, typeof(LookupForMenuActivity));
                             lookupIntent.PutExtra("ActionName", action.Name);
@@ -228,11 +225,11 @@ namespace MelraVia.MT.Android
                         MTApp.Engine.SetCurrentEvent(evt);
                         // Events with neither ACTION nor LOOKUP do nothing on click apart from
                         // becoming the current event.
-                        if (evt.EventAction == EventActions.ACTION)
+                        if (evt.EventAction == EventActions.ChangeStatus)
                         {
                             this.PopulateActions(false);
                         }
-                        else if (evt.EventAction == EventActions.LOOKUP)
+                        else if (evt.EventAction == EventActions.LookupItem)
                         {
                             StartActivity(new Intent(this, typeof(LookupForMenuActivity)));
                         }

@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("MelraVia.MT.Android.Resource", IsApplication=true)]
+
 namespace MelraVia.MT.Android {
 	
 	
@@ -199,6 +201,9 @@ namespace MelraVia.MT.Android {
 			
 			// aapt resource value: 0x7f020029
 			public const int textboxback = 2130837545;
+			
+			// aapt resource value: 0x7f02002a
+			public const int backButtonB = 2130837546;
 			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -488,6 +493,183 @@ namespace MelraVia.MT.Android {
 			
 			public const int txtServerUrl = 2131296276;
 			
+			// aapt resource value: 0x7f09008b
+			public const int Back = 2131296395;
+			
+			// aapt resource value: 0x7f09008c
+			public const int btnActionBarContinueC = 2131296396;
+			
+			// aapt resource value: 0x7f09008d
+			public const int btnActionBarInstructionsC = 2131296397;
+			
+			// aapt resource value: 0x7f09008e
+			public const int btnActionBarLocationC = 2131296398;
+			
+			// aapt resource value: 0x7f09008f
+			public const int btnActionBarLookupC = 2131296399;
+			
+			// aapt resource value: 0x7f090090
+			public const int btnActionBarScanC = 2131296400;
+			
+			// aapt resource value: 0x7f090091
+			public const int btnActionCartCountC = 2131296401;
+			
+			// aapt resource value: 0x7f090092
+			public const int btnAdminBackRight = 2131296402;
+			
+			// aapt resource value: 0x7f090093
+			public const int btnAssetDetailBarCode = 2131296403;
+			
+			// aapt resource value: 0x7f090094
+			public const int btnAttEnterName = 2131296404;
+			
+			// aapt resource value: 0x7f090095
+			public const int btnContinue = 2131296405;
+			
+			// aapt resource value: 0x7f090096
+			public const int btnLookup = 2131296406;
+			
+			// aapt resource value: 0x7f090097
+			public const int btnRemove = 2131296407;
+			
+			// aapt resource value: 0x7f090098
+			public const int btnSASave = 2131296408;
+			
+			// aapt resource value: 0x7f090099
+			public const int CancelButton = 2131296409;
+			
+			// aapt resource value: 0x7f09009a
+			public const int Continue = 2131296410;
+			
+			// aapt resource value: 0x7f09009b
+			public const int DeviceGateway = 2131296411;
+			
+			// aapt resource value: 0x7f09009c
+			public const int DeviceID = 2131296412;
+			
+			// aapt resource value: 0x7f09009d
+			public const int DeviceLocation = 2131296413;
+			
+			// aapt resource value: 0x7f09009e
+			public const int DeviceSerial = 2131296414;
+			
+			// aapt resource value: 0x7f09009f
+			public const int DeviceSN = 2131296415;
+			
+			// aapt resource value: 0x7f0900a0
+			public const int Downloading = 2131296416;
+			
+			// aapt resource value: 0x7f0900a1
+			public const int DownloadLayout = 2131296417;
+			
+			// aapt resource value: 0x7f0900a2
+			public const int DownloadProgress = 2131296418;
+			
+			// aapt resource value: 0x7f0900a3
+			public const int DownloadStatus = 2131296419;
+			
+			// aapt resource value: 0x7f0900a4
+			public const int electionList = 2131296420;
+			
+			// aapt resource value: 0x7f0900a5
+			public const int ElectionName = 2131296421;
+			
+			// aapt resource value: 0x7f0900a6
+			public const int InstallButton = 2131296422;
+			
+			// aapt resource value: 0x7f0900a7
+			public const int ItemName = 2131296423;
+			
+			// aapt resource value: 0x7f0900a8
+			public const int lblActionInstructions = 2131296424;
+			
+			// aapt resource value: 0x7f0900a9
+			public const int lblActionInstructions2 = 2131296425;
+			
+			// aapt resource value: 0x7f0900aa
+			public const int lblMessage = 2131296426;
+			
+			// aapt resource value: 0x7f0900ab
+			public const int lblregChangeAssetMessage = 2131296427;
+			
+			// aapt resource value: 0x7f0900ac
+			public const int locationList = 2131296428;
+			
+			// aapt resource value: 0x7f0900ad
+			public const int login = 2131296429;
+			
+			// aapt resource value: 0x7f0900ae
+			public const int lstLocationGroups = 2131296430;
+			
+			// aapt resource value: 0x7f0900af
+			public const int lstScannedAssets = 2131296431;
+			
+			// aapt resource value: 0x7f0900b0
+			public const int Online = 2131296432;
+			
+			// aapt resource value: 0x7f0900b1
+			public const int passwordText = 2131296433;
+			
+			// aapt resource value: 0x7f0900b2
+			public const int ScreenTitle = 2131296434;
+			
+			// aapt resource value: 0x7f0900b3
+			public const int Text1 = 2131296435;
+			
+			// aapt resource value: 0x7f0900b4
+			public const int TitleLayout = 2131296436;
+			
+			// aapt resource value: 0x7f0900b5
+			public const int torchButton = 2131296437;
+			
+			// aapt resource value: 0x7f0900b6
+			public const int txtActionWhere = 2131296438;
+			
+			// aapt resource value: 0x7f0900b7
+			public const int txtADDataAssignedLoc = 2131296439;
+			
+			// aapt resource value: 0x7f0900b8
+			public const int txtADDataCurrentLoc = 2131296440;
+			
+			// aapt resource value: 0x7f0900b9
+			public const int txtADDataElection = 2131296441;
+			
+			// aapt resource value: 0x7f0900ba
+			public const int txtADDataHomeLocation = 2131296442;
+			
+			// aapt resource value: 0x7f0900bb
+			public const int txtADDataName = 2131296443;
+			
+			// aapt resource value: 0x7f0900bc
+			public const int txtADDataParent = 2131296444;
+			
+			// aapt resource value: 0x7f0900bd
+			public const int txtADDataSeal = 2131296445;
+			
+			// aapt resource value: 0x7f0900be
+			public const int txtADDataStag = 2131296446;
+			
+			// aapt resource value: 0x7f0900bf
+			public const int txtADDataStatus = 2131296447;
+			
+			// aapt resource value: 0x7f0900c0
+			public const int txtAtt1Value = 2131296448;
+			
+			// aapt resource value: 0x7f0900c1
+			public const int txtBarcode = 2131296449;
+			
+			// aapt resource value: 0x7f0900c2
+			public const int txtSAServerAddress = 2131296450;
+			
+			// aapt resource value: 0x7f0900c3
+			public const int User = 2131296451;
+			
+			// aapt resource value: 0x7f0900c4
+			public const int userText = 2131296452;
+			
+			// aapt resource value: 0x7f0900c5
+			public const int Version = 2131296453;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -564,6 +746,51 @@ namespace MelraVia.MT.Android {
 			// aapt resource value: 0x7f030015
 			public const int zxingscannerfragmentlayout = 2130903061;
 			
+			// aapt resource value: 0x7f030016
+			public const int Action = 2130903062;
+			
+			// aapt resource value: 0x7f030017
+			public const int AssetDetail = 2130903063;
+			
+			// aapt resource value: 0x7f030018
+			public const int Attribute1Entry = 2130903064;
+			
+			// aapt resource value: 0x7f030019
+			public const int CustomGeographyItem = 2130903065;
+			
+			// aapt resource value: 0x7f03001a
+			public const int ElectionList = 2130903066;
+			
+			// aapt resource value: 0x7f03001b
+			public const int LocationGroup = 2130903067;
+			
+			// aapt resource value: 0x7f03001c
+			public const int LocationList = 2130903068;
+			
+			// aapt resource value: 0x7f03001d
+			public const int LoginScreen = 2130903069;
+			
+			// aapt resource value: 0x7f03001e
+			public const int Lookup = 2130903070;
+			
+			// aapt resource value: 0x7f03001f
+			public const int Settings = 2130903071;
+			
+			// aapt resource value: 0x7f030020
+			public const int ShoppingCart = 2130903072;
+			
+			// aapt resource value: 0x7f030021
+			public const int ShoppingCartItem = 2130903073;
+			
+			// aapt resource value: 0x7f030022
+			public const int SoftwareUpdateScreen = 2130903074;
+			
+			// aapt resource value: 0x7f030023
+			public const int TorchButton = 2130903075;
+			
+			// aapt resource value: 0x7f030024
+			public const int ViewAdmin = 2130903076;
+			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -577,6 +804,12 @@ namespace MelraVia.MT.Android {
 			public const int successful_scan = 2130968576;
 			
 			public const int unsuccessful_scan = 2130968577;
+			
+			// aapt resource value: 0x7f040002
+			public const int found = 2130968578;
+			
+			// aapt resource value: 0x7f040003
+			public const int notfound = 2130968579;
 			
 			static Raw() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -603,6 +836,18 @@ namespace MelraVia.MT.Android {
 			public const int scanner_prompt = 2131034118;
 			
 			public const int trigger_prompt = 2131034119;
+			
+			// aapt resource value: 0x7f050008
+			public const int apk_file = 2131034120;
+			
+			// aapt resource value: 0x7f050009
+			public const int checking_updates = 2131034121;
+			
+			// aapt resource value: 0x7f05000a
+			public const int db_name = 2131034122;
+			
+			// aapt resource value: 0x7f05000b
+			public const int wait_for_update = 2131034123;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -657,6 +902,18 @@ namespace MelraVia.MT.Android {
 			public const int page_subheading = 2131230736;
 			
 			public const int scanned_text = 2131230734;
+			
+			// aapt resource value: 0x7f080016
+			public const int btnJobEmpty = 2131230742;
+			
+			// aapt resource value: 0x7f080017
+			public const int btnJobEmptyLandscape = 2131230743;
+			
+			// aapt resource value: 0x7f080018
+			public const int btnJobGreenCount = 2131230744;
+			
+			// aapt resource value: 0x7f080019
+			public const int btnJobGreenCountLandscape = 2131230745;
 			
 			static Style() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,22 +1,22 @@
 namespace MelraVia.MT.Android
 {
     using System;
-    using Android.App;
-    using Android.Content;
-    using Android.OS;
-    using Android.Runtime;
-    using Android.Views;
-    using Android.Widget;
+    using global::Android.App;
+    using global::Android.Content;
+    using global::Android.OS;
+    using global::Android.Runtime;
+    using global::Android.Views;
+    using global::Android.Widget;
     using MelraVia.MT.Entity;
     using ZXing.Mobile;
     using ZXing;
     using System.Collections.Generic;
-	using Android.Media;
-	using MelraVia.Mobile.Data;
-    using Android.Util;
+	using global::Android.Media;
+	using MelraVia.MT.Mobile.Data;
+    using global::Android.Util;
     using MelraVia.MT.Shared;
     using MelraVia.MT.Mobile.Data;
-    using Android.Content.PM;
+    using global::Android.Content.PM;
 
     /// <summary>
     /// Base for scanning screens: holds the scanner, adds scanned assets to the cart and saves the

@@ -1,17 +1,17 @@
 namespace MelraVia.MT.Android
 {
     using System;
-    using Android.App;
-    using Android.Content;
-    using Android.OS;
-    using Android.Runtime;
-    using Android.Views;
-    using Android.Widget;
+    using global::Android.App;
+    using global::Android.Content;
+    using global::Android.OS;
+    using global::Android.Runtime;
+    using global::Android.Views;
+    using global::Android.Widget;
     using MelraVia.MT.Entity;
     using System.Linq;
     using System.Collections.Generic;
-    using Android.Util;
-    using Android.Content.PM;
+    using global::Android.Util;
+    using global::Android.Content.PM;
 
     [Activity(Label = "ShoppingCartActivity"
     , Theme = "@android:style/Theme.NoTitleBar"

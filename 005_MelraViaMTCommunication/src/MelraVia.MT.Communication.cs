@@ -68,7 +68,9 @@ namespace MelraVia.MT.Communication
         public enum InitiateSections
         {
             DataAccessLayerSection = 1,
-            RESTLayerSection = 2
+            RESTLayerSection = 2,
+            SendCachedMessages = 3,
+            DeviceStatus = 4
         }
 
         #region Methods
@@ -87,6 +89,18 @@ namespace MelraVia.MT.Communication
             if (InitiateSection == InitiateSections.RESTLayerSection)
             {
                 LoadREST();
+            }
+
+            int queuedCount = 0;
+            if (InitiateSection == InitiateSections.SendCachedMessages)
+            {
+                UploadTransactions(false, new object(), ref queuedCount);
+            }
+
+            if (InitiateSection == InitiateSections.DeviceStatus)
+            {
+                DeviceStatusTransaction status = new DeviceStatusTransaction();
+                GetDeviceStatus(ref status, new object(), ref queuedCount);
             }
         }
 

@@ -886,7 +886,7 @@ namespace MelraVia.MT.Mobile.Data
                     {
                         sql = "SELECT * FROM tblLocations where iLocationGroupID = " + LocationGroupFilter.ID.ToString();
 
-                        if (FilterByName != string.Empty)
+                        if (FilterByName != string.Empty && !FilterByName.Contains("CurrentElection="))
                         {
                             FilterByName = FilterByName.Replace("'", "");
                             sql = sql + " AND nName LIKE ?";

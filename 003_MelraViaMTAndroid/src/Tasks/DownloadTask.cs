@@ -103,7 +103,7 @@ namespace MelraVia.MT.Android.Tasks
                     try
                     {
                         Log.Debug("DownloadTask.Download", $"There is no DownloadPackage.info file on the device. Downloading it now.");
-                        cds.DownloadPackage(ContentDeliveryServicePackageManager.DownloadSpecialActions.PackageManifestOnly);
+                        cds.DownloadPackage(ContentDeliveryServicePackageManager.DownloadSpecialActions.DoNotMoveFiles);
                     }
                     catch (System.Exception ex) 
                     { 
@@ -543,7 +543,7 @@ namespace MelraVia.MT.Android.Tasks
         {
             var methodName = MethodBase.GetCurrentMethod().Name;
             Log.Debug(methodName, "Starting");
-            MTApp.Engine.CallServerAPI(MaterialTrackerEngine.ServerAPI.DownLoadStarted);
+            MTApp.Engine.CallServerAPI(MaterialTrackerEngine.ServerAPI.ClearDownloadFlag);
             MTApp.Engine.DownloadInProgress = false;
             Log.Debug(methodName, "Exiting");
         }

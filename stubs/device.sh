@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Starts a device stand-in whose folder is DEVICE_FOLDER (its $HOME): bash stubs/device.sh DEVICE_FOLDER
+set -euo pipefail
+here="$(cd "$(dirname "$0")" && pwd)"
+[ $# -eq 1 ] || { echo "usage: bash stubs/device.sh DEVICE_FOLDER" >&2; exit 2; }
+mkdir -p "$1"
+exe="$here/Device/bin/Debug/net48/Device.exe"
+db="$here/../003_MelraViaMTAndroid/Assets/AskEDMT3.db3"
+[ -e "$db" ] || sqlite3 "$db" < "${db%.db3}.sql"
+[ -e "$exe" ] || dotnet build "$here/Device/Device.csproj" >&2
+HOME="$(cd "$1" && pwd)" exec mono "$exe"

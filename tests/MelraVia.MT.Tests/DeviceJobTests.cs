@@ -1,0 +1,90 @@
+using System.IO;
+using Xunit;
+
+namespace MelraVia.MT.Tests
+{
+    /// <summary>J1 to J4 and J15, through the app's activities in the device stand-in.</summary>
+    public class DeviceJobTests
+    {
+        const string Login = "type userText jdoe; type passwordText Secret; click login";
+
+        [Fact]
+        public void LoginInAnyCaseOpensSettings()
+        {
+            string screen = Handset.Last(Handset.Run("", "type userText JDOE; type passwordText SECRET; click login"));
+
+            Assert.Contains("=== SettingsActivity ===", screen);
+            Assert.Contains("[User] TextView: Hello Jane Doe", screen);
+            Assert.Contains("[Online] TextView: Status: Offline", screen);
+            Assert.Contains("[ElectionName] TextView: GENERAL 2026", screen);
+            Assert.DoesNotContain("DeviceID", screen);
+        }
+
+        [Fact]
+        public void DiagnosticUserSeesTheDevice()
+        {
+            string screen = Handset.Last(Handset.Run("INSERT INTO tblUsers VALUES (2, 'Diag', 'x', 10, 'diag', 5);", "type userText diag; type passwordText x; click login"));
+
+            Assert.Contains("[DeviceID] TextView: Device ID: 7", screen);
+            Assert.Contains("[DeviceSN] TextView: Device Serial#: EMU-0001", screen);
+            Assert.Contains("[DeviceGateway] TextView: Device Gateway:", screen);
+        }
+
+        [Fact]
+        public void LoginRefusesEmptyFieldsWrongPasswordsAndUnregisteredDevices()
+        {
+            string screens = Handset.Run("", "click login; type userText jdoe; type passwordText wrong; click login");
+            Assert.Contains("* toast: Please enter both username and password.", screens);
+            Assert.Contains("* dialog: Login failed. Please check your Login ID and Password. [OK]", Handset.Last(screens));
+
+            // A new device: the app copies its database from the assets, where the device ID is 0.
+            screens = Handset.Run(null, Login, "");
+            Assert.True(File.Exists(Path.Combine(Handset.Home, "data", "AskEDMT3.db3")));
+            Assert.Contains("[DeviceSerial] TextView: Serial#: NO_ID", screens);
+            Assert.Contains("* dialog: This device has not been registered yet.", Handset.Last(screens));
+        }
+
+        [Fact]
+        public void ChangeElection()
+        {
+            string screen = Handset.Last(Handset.Run("", Login + "; click ChangeElectionButton; pick electionList 0"));
+
+            Assert.Contains("=== SettingsActivity ===", screen);
+            Assert.Contains("[ElectionName] TextView: PRIMARY 2026", screen);
+            Assert.Contains("[ScreenTitle] TextView: PRIMARY 2026", screen);
+            Assert.Contains("* toast: Election set to PRIMARY 2026", screen);
+        }
+
+        [Fact]
+        public void ChangeLocationListsTheGroupsLocationsForTheElection()
+        {
+            string screens = Handset.Run("", Login + "; click ChangeLocationButton; pick lstLocationGroups 1; back; pick lstLocationGroups 0; pick locationList 0");
+
+            // WAREHOUSES has no location in the election, so all of its locations are listed.
+            Assert.Contains("  0: MAIN WAREHOUSE", screens);
+            Assert.DoesNotContain("PRECINCT 21", screens);
+            string screen = Handset.Last(screens);
+            Assert.Contains("* toast: Location changed to PRECINCT 20", screen);
+            Assert.Contains("[DeviceLocation] TextView: Device Location: PRECINCT 20", screen);
+        }
+
+        [Fact]
+        public void LogoutReturnsToLoginAlone()
+        {
+            string screens = Handset.Run("", Login + "; click LogoutButton; screen; back");
+
+            Assert.Contains("=== LoginActivity ===\n[DeviceSerial] TextView: Serial#: EMU-0001\n[userText] EditText:\n", screens);
+            Assert.Contains("=== (no activity) ===", Handset.Last(screens));
+        }
+
+        [Fact]
+        public void HeaderButtonsOpenMenuAndSettingsAndGoBack()
+        {
+            string screens = Handset.Run("", Login + "; click Continue; click SettingsButton; click MenuButton; click BackButton");
+
+            Assert.Contains("=== MenuActivity ===", screens);
+            Assert.Contains("[ItemName] TextView: MAIN MENU", screens);
+            Assert.Contains("=== SettingsActivity ===", Handset.Last(screens));
+        }
+    }
+}
