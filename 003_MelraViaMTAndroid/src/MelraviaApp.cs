@@ -415,6 +415,7 @@ namespace MelraVia.MT.Android
 				else
 				{
 					Log.Info("MelraviaApp.CheckForDownloads", "The call to CheckServer() did NOT return a result.");
+					MTApp.Engine.ResumeTask();
 				}
 			}
 			catch (Exception exp)

@@ -49,7 +49,7 @@ namespace MelraVia.MT.Communication
         public string SQLEngineName { get { return this.sqlEngineName; } }
         public string SQLEngineVersion { get { return this.sqlEngineVersion; } }
         public string ApploaderVersion { get { return this.apploaderVersion; } }
-        public string LocalLogfile { get { return this.localLogfile; } }
+        public string LocalLogfile { get { return this.localLogfile; } set { this.localLogfile = value; } }
         /// <summary>
         /// Batch size for DownloadUpdates; the controller raises a value of 1 or less to 100 when
         /// the gateway revision is 16 or higher.

@@ -613,7 +613,7 @@ namespace MelraVia.MT.Communication
                     }
                 }
 
-                if (updateTxList.Count > 1 && DetailsJson.Length > 0)
+                if (parameters != string.Empty && DetailsJson.Length > 0)
                 {
                     json = RestClient.DeleteEntity("DownloadDetail", "0", "recordlist=" + DetailsJson);
                 }
@@ -793,7 +793,7 @@ namespace MelraVia.MT.Communication
 
             // Files are saved to the storage card; on success filename becomes the full local
             // path.
-            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\");
+            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\" + filename + ".cmp");
 
             if (ok)
             {
@@ -813,7 +813,7 @@ namespace MelraVia.MT.Communication
 
             // The server-side delete runs through the download call; the local file and its .cmp
             // companion go whether or not it succeeds.
-            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\");
+            bool ok = RestClient.QueryServerDownloadFile(url, filename + ".cmp");
 
             if (File.Exists(filename))
             {

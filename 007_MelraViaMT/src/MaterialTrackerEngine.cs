@@ -583,8 +583,8 @@ namespace MelraVia.MT
             {
                 // save transaction
                 engine.da.SaveDownloadTransaction(TransactionWrapper, Tx, ref Success);
-                // Once a reboot-worthy change is seen the flag stays set; only action, client
-                // profile and election data trigger it.
+                // Once a reboot-worthy change is seen the flag stays set until the comm loop asks
+                // for the reboot; only action, client profile and election data trigger it.
                 if (engine.bootDueToDataChange == false)
                 {
                     if (TransactionWrapper.ObjectType == "ActionTransaction" ||
@@ -675,6 +675,7 @@ namespace MelraVia.MT
             if (DeviceStatus.ID != engine.Comm.CFG.DeviceID)
             {
                 engine.Comm.DeviceAccessLayer.SetLocalDeviceID(DeviceStatus.ID);
+                engine.Comm.CFG.DeviceID = DeviceStatus.ID;
             }
 
             // Server messages and lockouts reach the screens only while a user is logged in; a
@@ -930,6 +931,7 @@ namespace MelraVia.MT
                     {
                         engine.OnMessageEvent("The system received data updates that require a reboot. Press OK to reboot now.");
                         engine.OnRebootEvent(string.Empty);
+                        engine.bootDueToDataChange = false;
                     }
 
                     // A non-bitwise & on bools: both sides are always evaluated, giving the same
