@@ -36,6 +36,7 @@ namespace MelraVia.MT.Tests
             var comm = MTApp.Engine.Comm;
             comm.CFG.DeviceESN = "TEST-ESN";
             comm.CFG.DeviceID = dal.DeviceConfig.DeviceID;
+            comm.CFG.GatewayVersion = null;
             comm.SetDeviceDAL(dal);
             RestClient rest = new RestClient();
             rest.SetBaseAddress(dal.DeviceConfig.ServerURI);
