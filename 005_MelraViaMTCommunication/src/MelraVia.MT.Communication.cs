@@ -627,7 +627,7 @@ namespace MelraVia.MT.Communication
                     }
                 }
 
-                if (updateTxList.Count > 1 && DetailsJson.Length > 0)
+                if (parameters != string.Empty && DetailsJson.Length > 0)
                 {
                     json = RestClient.DeleteEntity("DownloadDetail", "0", "recordlist=" + DetailsJson);
                 }
@@ -807,7 +807,7 @@ namespace MelraVia.MT.Communication
 
             // Files are saved to the storage card; on success filename becomes the full local
             // path.
-            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\");
+            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\" + filename + ".cmp");
 
             if (ok)
             {
@@ -827,7 +827,7 @@ namespace MelraVia.MT.Communication
 
             // The server-side delete runs through the download call; the local file and its .cmp
             // companion go whether or not it succeeds.
-            bool ok = RestClient.QueryServerDownloadFile(url, @"\Storage Card\");
+            bool ok = RestClient.QueryServerDownloadFile(url, filename + ".cmp");
 
             if (File.Exists(filename))
             {
