@@ -8,4 +8,5 @@ exe="$here/Device/bin/Debug/net48/Device.exe"
 db="$here/../003_MelraViaMTAndroid/Assets/AskEDMT3.db3"
 [ -e "$db" ] || sqlite3 "$db" < "${db%.db3}.sql"
 [ -e "$exe" ] || dotnet build "$here/Device/Device.csproj" >&2
-HOME="$(cd "$1" && pwd)" exec mono "$exe"
+# The device's process runs in its folder, so files the app names by relative paths stay there.
+cd "$1" && HOME="$(pwd)" exec mono "$exe"

@@ -519,7 +519,7 @@ namespace MelraVia.MT.Android
 		{
 			string Message = "The Engine has fired the LockoutEvent, but that function is not implemented yet.";
 
-			CurrentActivity.MessageBox(Message, false);
+			CurrentActivity.RunOnUiThread(() => CurrentActivity.MessageBox(Message, false));
 			Log.Info("MelraViaApp.Engine_LockoutEvent", Message);
 		}
 

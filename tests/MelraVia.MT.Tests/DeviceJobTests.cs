@@ -1,4 +1,6 @@
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace MelraVia.MT.Tests
@@ -85,6 +87,38 @@ namespace MelraVia.MT.Tests
             Assert.Contains("=== MenuActivity ===", screens);
             Assert.Contains("[ItemName] TextView: MAIN MENU", screens);
             Assert.Contains("=== SettingsActivity ===", Handset.Last(screens));
+        }
+
+        [Fact]
+        public void GatewayLocksOutTheLoggedInUser()
+        {
+            using (var gateway = new Gateway())
+            {
+                gateway.Write("devices/EMU-0001.json", "{\"ID\": 7}");
+                // The gateway locks the device once Settings shows.
+                string before = Handset.Home;
+                Task lockout = Task.Run(() =>
+                {
+                    while (Handset.Home == before || !Logcat().Contains("SettingsActivity.OnResume: Exiting"))
+                        Thread.Sleep(200);
+                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Lockout\": true}");
+                });
+                string screen = Handset.Last(Handset.Run(gateway.ServerSql + "UPDATE tblConfig SET iDeviceID = 0;", Login + "; wait 25"));
+
+                Assert.True(lockout.IsCompleted);
+                Assert.Contains("[Online] TextView: Status: Online", screen);
+                Assert.Contains("* dialog: The Engine has fired the LockoutEvent, but that function is not implemented yet. [OK]", screen);
+                Assert.DoesNotContain("Looper.prepare", Logcat());
+            }
+        }
+
+        static string Logcat()
+        {
+            string path = Handset.Home == null ? "" : Path.Combine(Handset.Home, "logcat.txt");
+            if (!File.Exists(path))
+                return string.Empty;
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
     }
 }
