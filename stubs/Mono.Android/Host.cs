@@ -508,15 +508,12 @@ namespace StandIn
 
             if (existing != null && ((intent.Flags & ActivityFlags.ReorderToFront) != 0 || mode == Android.Content.PM.LaunchMode.SingleTask || (mode == Android.Content.PM.LaunchMode.SingleTop && existing == top)))
             {
-                if (existing != top)
-                    top.Pause();
+                top.Pause();
                 if (mode == Android.Content.PM.LaunchMode.SingleTask)
                     foreach (Activity a in stack.Skip(stack.IndexOf(existing) + 1).Reverse().ToList())
                         Remove(a);
                 stack.Remove(existing);
                 stack.Add(existing);
-                if (existing == top)
-                    existing.Pause();
                 existing.NewIntent(intent);
                 existing.Resume();
                 return;
