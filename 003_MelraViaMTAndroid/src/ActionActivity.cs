@@ -326,6 +326,7 @@ namespace MelraVia.MT.Android
                             Log.Debug("ActionActivity.HandleSafeScan", "Setting as Location");
                             MTApp.Engine.ShoppingBag.SelectedLocation = l;
                             UpdateCartCount();
+                            UpdateLocation();
 
                             // If attribute entry is pending, it opens after a location scan as
                             // well as after an item scan.

@@ -1,6 +1,7 @@
 using System;
 
 using Android.App;
+using Android.Content;
 using Android.Widget;
 using Android.OS;
 using Android.Util;
@@ -116,9 +117,9 @@ namespace MelraVia.MT.Android
                 
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Set Asset Location: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + loc.Name);
                 
-                // This activity is finished after ActionActivity starts, so Back does not return
-                // to the list.
-                StartActivity(typeof(ActionActivity));
+                // An ActionActivity below is brought back with the lists above it closed; this
+                // activity is finished too, so Back does not return to the list.
+                StartActivity(new Intent(this, typeof(ActionActivity)).SetFlags(ActivityFlags.ClearTop));
                 Finish();
                 
             }

@@ -249,6 +249,8 @@ namespace MelraVia.MT.Android
 				if (FindViewById(Resource.Id.TitleLayout) != null
 					&& MTApp.Engine != null)
 				{
+					// A long press on the header opens the context menu (About, Exit).
+					RegisterForContextMenu(FindViewById(Resource.Id.TitleLayout));
 					TextView content = (TextView)FindViewById(Resource.Id.ScreenTitle);
 					content.Text = MTApp.Engine.CurrentElection.Name;
 
@@ -448,8 +450,8 @@ namespace MelraVia.MT.Android
 		/// </summary>
 		protected virtual void ResetCart()
 		{
-			// KeepItems is passed to Clear, and the engine cache is then cleared as well.
-			MTApp.Engine.ShoppingBag.Clear(ScannerDevice.ClearShoppingBagOptions.KeepItems);
+			// The cart is emptied, and the engine cache is then cleared as well.
+			MTApp.Engine.ShoppingBag.Clear(ScannerDevice.ClearShoppingBagOptions.Full);
 			MTApp.Engine.ClearCache();
 		}
 		

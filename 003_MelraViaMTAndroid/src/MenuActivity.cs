@@ -91,14 +91,14 @@ namespace MelraVia.MT.Android
         }
 
 
-        // Appends one button per action of the user's role; earlier buttons are not removed, so
-        // calling it after events were listed adds the actions below them.
+        // Replaces the menu's buttons with one button per action of the user's role.
         private void PopulateActions(Boolean HideBackButton)
         {
             Log.Debug("MenuActivity.PopulateActions", "Starting");
             try
             {
                 SetFormTitle(MTApp.Engine.CurrentEvent.Name);
+                FindViewById<LinearLayout>(Resource.Id.MenuButtonsArea).RemoveAllViews();
 
                 foreach (MelraViaAction a in MTApp.Engine.CurrentUser.Role.Actions)
                 {

@@ -381,6 +381,7 @@ namespace Android.Content
     public enum ActivityFlags
     {
         ClearTask = 0x8000,
+        ClearTop = 0x4000000,
         ReorderToFront = 0x20000,
         NewTask = 0x10000000
     }

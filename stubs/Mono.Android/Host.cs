@@ -506,10 +506,11 @@ namespace StandIn
                 existing = top = null;
             }
 
-            if (existing != null && ((intent.Flags & ActivityFlags.ReorderToFront) != 0 || mode == Android.Content.PM.LaunchMode.SingleTask || (mode == Android.Content.PM.LaunchMode.SingleTop && existing == top)))
+            bool clearTop = mode == Android.Content.PM.LaunchMode.SingleTask || (mode == Android.Content.PM.LaunchMode.SingleTop && (intent.Flags & ActivityFlags.ClearTop) != 0);
+            if (existing != null && ((intent.Flags & ActivityFlags.ReorderToFront) != 0 || clearTop || (mode == Android.Content.PM.LaunchMode.SingleTop && existing == top)))
             {
                 top.Pause();
-                if (mode == Android.Content.PM.LaunchMode.SingleTask)
+                if (clearTop)
                     foreach (Activity a in stack.Skip(stack.IndexOf(existing) + 1).Reverse().ToList())
                         Remove(a);
                 stack.Remove(existing);

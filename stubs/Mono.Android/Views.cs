@@ -148,6 +148,11 @@ namespace Android.Views
         {
             children.Add(child);
         }
+
+        public void RemoveAllViews()
+        {
+            children.Clear();
+        }
     }
 
     /// <summary>Makes views from the app's layout XML (Resources/layout/NAME.xml).</summary>

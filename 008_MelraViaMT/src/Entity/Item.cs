@@ -16,9 +16,9 @@ namespace MelraVia.MT.Entity
         public Item Parent { get; set; }
         public int ID { get; set; }
         /// <summary>
-        /// The private setter means only code inside Item can change this flag.
+        /// An item is generic when its type is not serialized.
         /// </summary>
-        public bool IsGeneric { get; private set; }
+        public bool IsGeneric { get { return Type != null && Type.Category != ItemCategories.Serialized; } }
         public bool IsSeal { get; set; }
         /// <summary>
         ///  the id of item known to the server, This is helpful when we use generic items and we need to keep the same id and know that we are doing something to a onlner item

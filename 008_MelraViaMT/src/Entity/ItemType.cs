@@ -9,11 +9,9 @@ namespace MelraVia.MT.Entity
         public int ID { get; set; }
         public String Name { get; set; }
 
-        /// <summary>
-        /// Write-only: with no getter, the stored category can't be read back outside this class.
-        /// </summary>
         public ItemCategories Category
         {
+        get { return this.category; }
         set { this.category = value; }
         }
         public override string ToString()
