@@ -44,6 +44,11 @@ namespace MelraVia.MT.Android
         /// Set by SetAttributeFlag on each successful scan and read and cleared by lookup screens.
         /// </summary>
         protected bool enterAttributes;
+
+        /// <summary>
+        /// Set while a save runs again after the user accepted its warnings.
+        /// </summary>
+        private bool warningsAccepted;
         #endregion
         protected override void OnCreate(Bundle bundle)
         {
@@ -226,24 +231,25 @@ namespace MelraVia.MT.Android
                 ClientAccepted = false;
             }
 
-            // Warnings are only looked at when errors have not already refused the save.
-            if (ClientAccepted && MTApp.Engine.ShoppingBag.Warnings.Count > 0)
+            // Warnings are only looked at when errors have not already refused the save. Show
+            // does not wait for the user, so the save is refused until the warnings are answered:
+            // OK saves again with them accepted (and the location the refusal cleared), CANCEL
+            // keeps the cart.
+            if (ClientAccepted && MTApp.Engine.ShoppingBag.Warnings.Count > 0 && !warningsAccepted)
             {
-                bool accepted = true;
-                foreach (string item in MTApp.Engine.ShoppingBag.Warnings)
+                ClientAccepted = false;
+                Location location = MTApp.Engine.ShoppingBag.SelectedLocation;
+                AlertDialog alert = new AlertDialog.Builder(this).Create();
+                alert.SetMessage(string.Join("\n", MTApp.Engine.ShoppingBag.Warnings));
+                alert.SetButton("CANCEL", (dialogSender, dialogEvent) => { });
+                alert.SetButton2("OK", (dialogSender, dialogEvent) =>
                 {
-                    // Show does not wait for the user, so accepted is still true when checked
-                    // below; CANCEL only changes it later.
-                    AlertDialog alert = new AlertDialog.Builder(this).Create();
-                    alert.SetMessage(item);
-                    alert.SetButton("CANCEL", (dialogSender, dialogEvent) => { accepted = false; });
-                    alert.Show();
-                    if (!accepted)
-                    {
-                        ClientAccepted = false;
-                        break;
-                    }
-                }
+                    warningsAccepted = true;
+                    MTApp.Engine.ShoppingBag.SelectedLocation = location;
+                    SaveCart();
+                    warningsAccepted = false;
+                });
+                alert.Show();
             }
             Log.Debug("ScannerBaseActivity.ShoppingBagSaveEvent", "Exiting");
         }

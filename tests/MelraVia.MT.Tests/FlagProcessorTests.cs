@@ -79,6 +79,47 @@ namespace MelraVia.MT.Tests
         }
 
         [Fact]
+        public void LocationFlagsMoveEveryAssetAndFlagZeroFails()
+        {
+            Item first = Asset(1, 1), second = Asset(2, 2);
+            second.HomeLocationID = 30;
+            MelraViaAction toSelected = Action(41);
+            IFlagProcessor fp = Ready(toSelected, Location.CreateInstance(21));
+            fp.UserLocation = Location.CreateInstance(10);
+            Assert.True(fp.HandleActionFlagsOnFinish(toSelected, new List<Item> { first, second }));
+            Assert.Equal(new[] { 21, 21 }, new[] { first.CurrentLocation.ID, second.CurrentLocation.ID });
+            Assert.True(fp.LocationChanged);
+
+            MelraViaAction toUserThenHome = Action(42, 43);
+            fp = Ready(toUserThenHome);
+            fp.UserLocation = Location.CreateInstance(10);
+            Assert.True(fp.HandleActionFlagsOnFinish(toUserThenHome, new List<Item> { second }));
+            Assert.Equal(30, second.CurrentLocation.ID);
+
+            MelraViaAction broken = Action(0, 42);
+            fp = Ready(broken);
+            fp.UserLocation = Location.CreateInstance(10);
+            Assert.False(fp.HandleActionFlagsOnFinish(broken, new List<Item> { first }));
+            Assert.Equal(21, first.CurrentLocation.ID);
+        }
+
+        [Fact]
+        public void Flag20NeedsASealAndFlag12ClearsSeal1()
+        {
+            MelraViaAction action = Action(20, 12);
+            Item asset = Asset(1, 1);
+            asset.Seal1 = "OLD";
+            IFlagProcessor fp = Ready(action);
+            Assert.False(fp.HandleActionFlagsOnFinish(action, new List<Item> { asset }));
+            Assert.Equal(new[] { "Please scan a seal." }, fp.Errors);
+            Assert.Equal("OLD", asset.Seal1);
+
+            fp = Ready(action);
+            Assert.True(fp.HandleActionFlagsOnFinish(action, new List<Item> { asset, Seal("S1") }));
+            Assert.Equal(string.Empty, asset.Seal1);
+        }
+
+        [Fact]
         public void AnAssignmentConflictFailsOrWarnsByFlag()
         {
             Location selected = Location.CreateInstance(21);
