@@ -50,8 +50,8 @@ namespace MelraVia.MT.Android
         }
 
         /// <summary>
-        /// The typed value is written to the first attribute of the cart's selected item, and only
-        /// when the current asset has at least one attribute.
+        /// The typed value is written to the cart's selected item's attribute that is required on
+        /// scan, and only when the current asset has at least one attribute.
         /// </summary>
         private void AttributeContinueButton_ClickHandler(object sender, EventArgs e)
         {
@@ -66,7 +66,7 @@ namespace MelraVia.MT.Android
                         if (MelraviaApp.Instance.CurrentAsset.Attributes.Count > 0)
                         {
                             EditText txtAtt1Value = FindViewById<EditText>(Resource.Id.txtAtt1Value);
-                            MTApp.Engine.ShoppingBag.SelectedItem.Attributes[0].Value = txtAtt1Value.Text;
+                            MTApp.Engine.ShoppingBag.SelectedItem.Attributes.Find(a => a.RequiredOnScan).Value = txtAtt1Value.Text;
 
 
 

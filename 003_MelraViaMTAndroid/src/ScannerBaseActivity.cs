@@ -235,7 +235,7 @@ namespace MelraVia.MT.Android
             // does not wait for the user, so the save is refused until the warnings are answered:
             // OK saves again with them accepted (and the location the refusal cleared), CANCEL
             // keeps the cart.
-            if (ClientAccepted && MTApp.Engine.ShoppingBag.Warnings.Count > 0 && !warningsAccepted)
+            if (MTApp.Engine.ShoppingBag.Errors.Count == 0 && MTApp.Engine.ShoppingBag.Warnings.Count > 0 && !warningsAccepted)
             {
                 ClientAccepted = false;
                 Location location = MTApp.Engine.ShoppingBag.SelectedLocation;

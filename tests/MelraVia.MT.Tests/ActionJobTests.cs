@@ -17,6 +17,7 @@ namespace MelraVia.MT.Tests
             INSERT INTO tblItems (iItemID, nTag, nName, iItemTypeID, iItemGroupID, iLevel, iPysicalLocationID, iStatusID, iParentItemID, nSeal1, nSeal2, nSeal3, nSeal4, iHomeLocationID)
               VALUES (4, 'B1', 'BALLOT BOX 1', 3, 1, 1, 10, 1, NULL, '', '', '', '', 10);
             INSERT INTO tblItemAttributes VALUES (4, 1, NULL);
+            INSERT INTO tblAssignedLocation_Election (iItemID, iLocationID, iElectionID) VALUES (4, 20, 2);
             INSERT INTO tblActions VALUES (102, 'COUNT', 1, 0, '', ''), (103, 'PACK', 2, 0, '', ''), (104, 'ASSIGN', 0, 0, '', '');
             INSERT INTO tblRoleActions VALUES (5, 102, 3), (5, 103, 4), (5, 104, 5);
             INSERT INTO tblFlags VALUES (75, 'REPEAT'), (300, 'COUNT AT LOCATION'), (80, 'ATTRIBUTES'), (49, 'ASSIGN TO SELECTED'), (53, 'WARN CONFLICT');
@@ -85,11 +86,13 @@ namespace MelraVia.MT.Tests
         public void AWarnedSaveWaitsForOk()
         {
             string screens = Handset.Run(MoreActions, Menu + "; click \"WAREHOUSE\"; click \"ASSIGN\"; click btnActionBarScanC; scan C1; click btnActionBarScanC; scan L21; click btnActionBarContinueC; dialog CANCEL; screen"
-                + "; click btnActionBarScanC; scan L21; click btnActionBarContinueC; dialog OK");
+                + "; click btnActionBarScanC; scan L21; click btnActionBarContinueC; dialog OK"
+                // The required-attributes flag refuses the save by itself, with its warning shown.
+                + "; click \"PACK\"; click btnActionBarScanC; scan B1; back; click btnActionBarContinueC");
 
             Assert.Contains("[txtActionWhere] TextView: Location: (EMU-0001) PRECINCT 21", screens);
             Assert.Contains("* dialog: There is a conflict in assignment. Continue? [CANCEL][OK]\n=== ActionActivity ===", screens);
-            Assert.Contains("=== MenuActivity ===", Handset.Last(screens));
+            Assert.Contains("* dialog: You have scanned assets that require your input, but you have not typed in the required information. [CANCEL][OK]", Handset.Last(screens));
             Assert.Equal(1L, Query("SELECT COUNT(*) FROM tblTxQueue"));
             Assert.Equal(21, Query("SELECT iLocationID FROM tblAssignedLocation_Election WHERE iItemID = 1"));
         }
