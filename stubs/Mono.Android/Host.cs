@@ -145,7 +145,8 @@ namespace StandIn
             app = application;
             screen = output;
             string home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            Directory.CreateDirectory(Path.Combine(home, "sdcard"));
+            // External storage, with the data folder the device is provisioned with for packages.
+            Directory.CreateDirectory(Path.Combine(home, "sdcard", "data"));
             logcat = TextWriter.Synchronized(new StreamWriter(Path.Combine(home, "logcat.txt"), true) { AutoFlush = true });
             Console.SetOut(logcat);
             Console.SetError(logcat);

@@ -118,8 +118,11 @@ namespace MelraVia.MT.Android.Tasks
                 {
                     Log.Debug("DownloadTask.Download", $"DownloadPackage.info file downloaded.");
                     _readyToInstall = cds.Validate();
-                    ClearDownloadFlag();
                 }
+
+                // Cleared after every check, with or without a package, so the engine handles the
+                // device's status again.
+                ClearDownloadFlag();
 
 
                 if (_readyToInstall)
