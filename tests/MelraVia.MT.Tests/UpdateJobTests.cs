@@ -1,0 +1,94 @@
+using System.IO;
+using System.IO.Compression;
+using Xunit;
+
+namespace MelraVia.MT.Tests
+{
+    /// <summary>J13, the software update, through the app in the device stand-in and the gateway stand-in.</summary>
+    public class UpdateJobTests
+    {
+        // On the admin screen of a device with no gateway configured.
+        const string ServerAddress = "type txtSAServerAddress {0}; click btnSASave; wait 3";
+
+        static void Package(Gateway gateway, int version, string name, string target)
+        {
+            gateway.Write("files/EMU-0001.DownloadPackage.info", "<?xml version=\"1.0\" encoding=\"utf-8\" ?>", "<configuration>",
+                "<PackageSettings><add key=\"Version\" value=\"" + version + "\" /><add key=\"FileCount\" value=\"1\" /></PackageSettings>",
+                "<File-1><add key=\"Name\" value=\"" + name + "\" /><add key=\"Target\" value=\"" + target + "\" /></File-1>", "</configuration>");
+        }
+
+        [Fact]
+        public void TheGatewaysDownloadFlagLeadsToAnInstalledPackage()
+        {
+            using (var gateway = new Gateway())
+            {
+                gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Download\": true, \"Msg\": \"A software update is ready.\"}");
+                Package(gateway, 3, "readme.txt", "/notes.txt");
+                gateway.Write("files/readme.txt", "Read me.");
+
+                string screens = Handset.Run(gateway.ServerSql, "type userText jdoe; type passwordText Secret; click login; wait 25; dialog OK; wait 3; click InstallButton; wait 3");
+
+                Assert.Contains("* dialog: A software update is ready. [OK]", screens);
+                Assert.Contains("Download Label: (EMU-0001) Downloading 1 of 1 [100% complete]", File.ReadAllText(Path.Combine(Handset.Home, "logcat.txt")));
+                Assert.Contains("[InstallButton] Button: INSTALL", screens);
+                Assert.Contains("[InstallMessage] TextView: Installation complete", Handset.Last(screens));
+                string data = Path.Combine(Handset.Home, "sdcard", "data");
+                Assert.Equal("Read me.\n", File.ReadAllText(Path.Combine(data, "notes.txt")));
+                Assert.False(File.Exists(Path.Combine(data, "readme.txt")));
+                Assert.Contains("<add key=\"Version\" value=\"3\" />", File.ReadAllText(Path.Combine(data, "DownloadPackage.info.installed")));
+                Assert.Contains("\"Download\": false", string.Join("\n", gateway.Read("devices/EMU-0001.json")));
+            }
+        }
+
+        [Fact]
+        public void NoPackageSaysThereAreNoUpdatesAndCancelGoesBack()
+        {
+            using (var gateway = new Gateway())
+            {
+                gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Download\": true, \"Msg\": \"A software update is ready.\"}");
+
+                string screens = Handset.Run(gateway.ServerSql, "type userText jdoe; type passwordText Secret; click login; wait 25; dialog OK; wait 3; click CancelButton");
+
+                Assert.Contains("[DownloadStatus] TextView: There are no updates.", screens);
+                Assert.Contains("=== SettingsActivity ===", Handset.Last(screens));
+                // The flag is cleared, so the engine goes on handling the device's status.
+                Assert.Contains("\"Download\": false", string.Join("\n", gateway.Read("devices/EMU-0001.json")));
+            }
+        }
+
+        [Fact]
+        public void ADatabasePackageRestartsTheAppAtLogin()
+        {
+            using (var gateway = new Gateway())
+            {
+                Package(gateway, 4, "AskEDMT3.db3", "/AskEDMT3.db3");
+                gateway.Write("files/AskEDMT3.db3", "A device database.");
+
+                string screens = Handset.Run("", "start ViewAdmin; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 7");
+
+                Assert.Contains("[InstallMessage] TextView: Installing the update. Please wait...\n===", screens);
+                Assert.Contains("=== LoginActivity ===", Handset.Last(screens));
+                Assert.Contains("MelraviaApp.RestartApp: Starting", File.ReadAllText(Path.Combine(Handset.Home, "logcat.txt")));
+            }
+        }
+
+        [Fact]
+        public void ANewerApkReachesThePackageInstaller()
+        {
+            using (var gateway = new Gateway())
+            {
+                Package(gateway, 5, "com.melravia.mt.apk", "/com.melravia.mt.apk");
+                using (ZipArchive apk = ZipFile.Open(Path.Combine(gateway.Folder, "files", "com.melravia.mt.apk"), ZipArchiveMode.Create))
+                using (StreamWriter manifest = new StreamWriter(apk.CreateEntry("AndroidManifest.xml").Open()))
+                    manifest.Write("<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\" package=\"com.melravia.mt\" android:versionCode=\"2\" android:versionName=\"1.1\" />");
+
+                string screens = Handset.Run("", "start ViewAdmin; click btnSASave; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 3");
+
+                Assert.Contains("* toast: Address cannot be blank.", screens);
+                string screen = Handset.Last(screens);
+                Assert.Contains("[InstallMessage] TextView: Installation complete", screen);
+                Assert.Contains("* install: " + Path.Combine(Handset.Home, "sdcard", "data", "com.melravia.mt.apk"), screen);
+            }
+        }
+    }
+}
