@@ -124,7 +124,6 @@ namespace MelraVia.MT.Android.Tasks
                 // device's status again.
                 ClearDownloadFlag();
 
-
                 if (_readyToInstall)
                 {
                     RaiseDownloadStatusEvent(cds.Files.Count);
