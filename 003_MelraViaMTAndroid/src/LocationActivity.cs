@@ -117,9 +117,10 @@ namespace MelraVia.MT.Android
                 
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Set Asset Location: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + loc.Name);
                 
-                // An ActionActivity below is brought back with the lists above it closed; this
-                // activity is finished too, so Back does not return to the list.
-                StartActivity(new Intent(this, typeof(ActionActivity)).SetFlags(ActivityFlags.ClearTop));
+                // The screen below that asked for the location (ActionActivity for the bag,
+                // SettingsActivity for settings) is brought back with the lists above it closed;
+                // this activity is finished too, so Back does not return to the list.
+                StartActivity(new Intent(this, selectFor == LocationActivity.SelectFor.ShoppingBag ? typeof(ActionActivity) : typeof(SettingsActivity)).SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop));
                 Finish();
                 
             }

@@ -268,10 +268,13 @@ namespace MelraVia.MT.Android
 							devLoc.Text = "Device Location: " + precName;
 					}
 
-					// Handlers are added with +=, and OnResume calls this method, so each resume
-					// adds another handler to the same buttons.
+					// OnResume calls this method, so each handler is removed before it is added and
+					// a button acts once per tap.
+					FindViewById<Button>(Resource.Id.BackButton).Click -= new EventHandler(this.BackButton_ClickHandler);
 					FindViewById<Button>(Resource.Id.BackButton).Click += new EventHandler(this.BackButton_ClickHandler);
+					FindViewById<Button>(Resource.Id.MenuButton).Click -= new EventHandler(this.MenuButton_ClickHandler);
 					FindViewById<Button>(Resource.Id.MenuButton).Click += new EventHandler(this.MenuButton_ClickHandler);
+					FindViewById<ImageButton>(Resource.Id.SettingsButton).Click -= new EventHandler(this.SettingsButton_ClickHandler);
 					FindViewById<ImageButton>(Resource.Id.SettingsButton).Click += new EventHandler(this.SettingsButton_ClickHandler);
 				}
 			}

@@ -474,11 +474,12 @@ namespace MelraVia.MT.Android
 			PendingIntent restartIntent = PendingIntent.GetActivity(ctx, 0, new Intent(ctx, typeof(LoginActivity)), PendingIntentFlags.CancelCurrent);
 			global::Android.App.AlarmManager mgr = (global::Android.App.AlarmManager)ctx.GetSystemService("alarm");
 			// Rtc uses wall-clock time and does not wake the device, so a sleeping device runs the
-			// restart when it next wakes. This only schedules LoginActivity in 5000 ms and does
-			// not end the current process.
+			// restart when it next wakes.
 			mgr.Set(AlarmType.Rtc, (Java.Lang.JavaSystem.CurrentTimeMillis() + 5000), restartIntent); // Restart after 5 seconds
 
 			Log.Debug("MelraviaApp.RestartApp", "Exiting");
+			// The process ends, as Exit does, so the alarm starts the app afresh at LoginActivity.
+			global::Android.OS.Process.KillProcess(global::Android.OS.Process.MyPid());
 		}
 
 		#region Engine Events

@@ -852,6 +852,12 @@ namespace MelraVia.MT
 
             try
             {
+                // The flag marks what was queued since the last pass: this pass counts and posts the
+                // queue, and a save while it runs or a transaction left unposted sets it again.
+                lock (syncLock)
+                {
+                    engine.transactionQueueDirty = false;
+                }
                 engine.deviceOnline = engine.Comm.GetDeviceStatus(ref StatusTransaction, syncLock, ref QueuedCount);
                 // Takes care of device registration event and ESN update
                 if (engine.deviceOnline && !engine.DownloadInProgress)

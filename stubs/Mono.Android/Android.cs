@@ -316,8 +316,7 @@ namespace Android.App
         /// <summary>Starts the pending intent's activity when the time comes.</summary>
         public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
-            long delay = Math.Max(0, triggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis());
-            Looper.Post(() => Device.StartActivity(operation.intent.AddFlags(Android.Content.ActivityFlags.NewTask)), delay);
+            Device.Alarm(triggerAtMillis, operation.intent);
         }
     }
 }
@@ -383,6 +382,7 @@ namespace Android.Content
         ClearTask = 0x8000,
         ClearTop = 0x4000000,
         ReorderToFront = 0x20000,
+        SingleTop = 0x20000000,
         NewTask = 0x10000000
     }
 

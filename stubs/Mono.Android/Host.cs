@@ -133,17 +133,24 @@ namespace StandIn
         static Assembly app;
         static TextWriter logcat;
         static TextWriter screen;
+        static TextWriter control;
         static ContextMenu menu;
         static Activity menuOwner;
 
         /// <summary>The camera scanner waiting for a barcode (ZXing.Mobile's stand-in sets it).</summary>
         public static TaskCompletionSource<string> Camera;
 
-        /// <summary>Starts the app as Android does, then follows the commands until quit or the end of input.</summary>
-        public static int Run(Assembly application, TextReader input, TextWriter output)
+        /// <summary>
+        /// The app's process: starts the app as Android does (at the launcher, or at the activity
+        /// an alarm names), then follows the commands until quit or the end of input. It asks the
+        /// device on control for each command and says when it took it, so that no command is lost
+        /// with an ending process.
+        /// </summary>
+        public static int Run(Assembly application, TextReader input, TextWriter output, TextWriter control, string launch)
         {
             app = application;
             screen = output;
+            Device.control = control;
             string home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // External storage, with the data folder the device is provisioned with for packages.
             Directory.CreateDirectory(Path.Combine(home, "sdcard", "data"));
@@ -161,7 +168,7 @@ namespace StandIn
                 lines.CompleteAdding();
             }) { IsBackground = true }.Start();
 
-            if (!Guard(Boot))
+            if (!Guard(() => Boot(launch)))
                 return 1;
             Looper.Run(DateTime.UtcNow);
             Print();
@@ -169,12 +176,14 @@ namespace StandIn
             while (true)
             {
                 string line;
+                Control("ready");
                 while (!lines.TryTake(out line, 0))
                 {
                     if (lines.IsCompleted)
                         return 0;
                     Looper.Run(DateTime.UtcNow.AddMilliseconds(50));
                 }
+                Control("took");
                 line = line.Trim();
                 if (line.Length == 0)
                     continue;
@@ -186,13 +195,13 @@ namespace StandIn
             }
         }
 
-        static void Boot()
+        static void Boot(string launch)
         {
             Type appType = app.GetTypes().First(t => t.GetCustomAttribute<ApplicationAttribute>() != null);
             var application = (Application)Activator.CreateInstance(appType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
             Application.context = application;
             application.OnCreate();
-            Type launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>() != null && t.GetCustomAttribute<ActivityAttribute>().MainLauncher);
+            Type launcher = launch != null ? app.GetType(launch, true) : app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>() != null && t.GetCustomAttribute<ActivityAttribute>().MainLauncher);
             StartActivity(new Intent(application, launcher).AddFlags(ActivityFlags.NewTask));
         }
 
@@ -469,6 +478,23 @@ namespace StandIn
             return stack.Count > 0 && stack[0] == activity;
         }
 
+        static void Control(string what)
+        {
+            lock (control)
+            {
+                control.WriteLine("device: " + what);
+                control.Flush();
+            }
+        }
+
+        /// <summary>An alarm starts its activity in this process when it falls due; the device keeps it too, for a process that ends before then.</summary>
+        public static void Alarm(long triggerAtMillis, Intent intent)
+        {
+            long delay = Math.Max(0, triggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis());
+            Looper.Post(() => StartActivity(intent.AddFlags(ActivityFlags.NewTask)), delay);
+            Control("alarm " + triggerAtMillis + " " + intent.Component.FullName);
+        }
+
         public static void Kill()
         {
             screen.WriteLine("* the app's process ended");
@@ -507,8 +533,9 @@ namespace StandIn
                 existing = top = null;
             }
 
-            bool clearTop = mode == Android.Content.PM.LaunchMode.SingleTask || (mode == Android.Content.PM.LaunchMode.SingleTop && (intent.Flags & ActivityFlags.ClearTop) != 0);
-            if (existing != null && ((intent.Flags & ActivityFlags.ReorderToFront) != 0 || clearTop || (mode == Android.Content.PM.LaunchMode.SingleTop && existing == top)))
+            bool singleTop = mode == Android.Content.PM.LaunchMode.SingleTop || (intent.Flags & ActivityFlags.SingleTop) != 0;
+            bool clearTop = mode == Android.Content.PM.LaunchMode.SingleTask || (singleTop && (intent.Flags & ActivityFlags.ClearTop) != 0);
+            if (existing != null && ((intent.Flags & ActivityFlags.ReorderToFront) != 0 || clearTop || (singleTop && existing == top)))
             {
                 top.Pause();
                 if (clearTop)
