@@ -60,14 +60,14 @@ namespace MelraVia.MT.Tests
         [Fact]
         public void ChangeLocationListsTheGroupsLocationsForTheElection()
         {
-            string screens = Handset.Run("", Login + "; click ChangeLocationButton; pick lstLocationGroups 1; back; pick lstLocationGroups 0; pick locationList 0");
+            string screens = Handset.Run("", Login + "; click ChangeLocationButton; pick lstLocationGroups 1; back; pick lstLocationGroups 0; pick locationList 0; back");
 
             // WAREHOUSES has no location in the election, so all of its locations are listed.
             Assert.Contains("  0: MAIN WAREHOUSE", screens);
             Assert.DoesNotContain("PRECINCT 21", screens);
-            string screen = Handset.Last(screens);
-            Assert.Contains("* toast: Location changed to PRECINCT 20", screen);
-            Assert.Contains("[DeviceLocation] TextView: Device Location: PRECINCT 20", screen);
+            Assert.Matches("=== SettingsActivity ===[^=]*Device Location: PRECINCT 20[^=]*\\* toast: Location changed to PRECINCT 20\n===", screens);
+            // The lists above Settings are closed, so back from Settings leaves the app.
+            Assert.Contains("=== (no activity) ===", Handset.Last(screens));
         }
 
         [Fact]
@@ -87,6 +87,38 @@ namespace MelraVia.MT.Tests
             Assert.Contains("=== MenuActivity ===", screens);
             Assert.Contains("[ItemName] TextView: MAIN MENU", screens);
             Assert.Contains("=== SettingsActivity ===", Handset.Last(screens));
+        }
+
+        [Fact]
+        public void HeaderButtonsActOnceHoweverOftenThePageResumed()
+        {
+            // Settings resumes three times before SettingsButton is tapped.
+            string screen = Handset.Last(Handset.Run("", Login + "; click ChangeElectionButton; click BackButton; click ChangeElectionButton; click BackButton; click SettingsButton; click BackButton"));
+
+            // One Settings took this one's place, so BackButton on the task's root opens the menu.
+            Assert.Contains("=== MenuActivity ===", screen);
+        }
+
+        [Fact]
+        public void GatewaysRebootRestartsTheAppAtLoginInANewProcess()
+        {
+            using (var gateway = new Gateway())
+            {
+                gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Reboot\": true}");
+                // The gateway asks for one reboot: it stops once the app has scheduled its restart.
+                string before = Handset.Home;
+                Task reboot = Task.Run(() =>
+                {
+                    while (Handset.Home == before || !Logcat().Contains("MelraviaApp.RestartApp: Exiting"))
+                        Thread.Sleep(200);
+                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7}");
+                });
+                string screens = Handset.Run(gateway.ServerSql, "wait 25; " + Login);
+
+                Assert.True(reboot.IsCompleted);
+                Assert.Contains("* the app's process ended\n=== LoginActivity ===\n[DeviceSerial] TextView: Serial#: EMU-0001\n[userText] EditText:\n", screens);
+                Assert.Contains("[User] TextView: Hello Jane Doe", Handset.Last(screens));
+            }
         }
 
         [Fact]

@@ -121,8 +121,18 @@ namespace MelraVia.MT.Tests
             bag.AddSeal("S100", true);
             Assert.True(bag.Save(MTApp.Engine.CurrentAction));
 
-            gateway.Sync(() => (long)Device.Scalar("SELECT COUNT(*) FROM tblTxQueue") == 0);
+            // Synced until 4 s after the queue is empty.
+            DateTime? posted = null;
+            gateway.Sync(() =>
+            {
+                if (posted == null && (long)Device.Scalar("SELECT COUNT(*) FROM tblTxQueue") == 0)
+                    posted = DateTime.Now;
+                return DateTime.Now > posted?.AddSeconds(4);
+            });
 
+            // Nothing is left to post, so the engine is back to 20 s between passes.
+            string[] paths = gateway.Received().Select(r => r[1]).ToArray();
+            Assert.DoesNotContain("/api/DeviceRegistration/7", paths.Skip(Array.IndexOf(paths, "/api/DeviceTransaction")));
             JObject tx = JObject.Parse(gateway.Posted("/api/DeviceTransaction").Single());
             Assert.Equal("7 1 100 3 2 2 10 S100", string.Join(" ", new[] { "DeviceID", "UserID", "ActionID", "ItemID", "ElectionID", "StatusID", "PhysicalLocation", "Seal1" }.Select(m => (string)tx[m])));
             Assert.All(new[] { "CreatedOn", "ScanDate", "VerifyDate" }, m => Assert.Equal(DateTime.Today, ((DateTime)tx[m]).Date));

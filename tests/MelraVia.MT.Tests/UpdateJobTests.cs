@@ -64,10 +64,11 @@ namespace MelraVia.MT.Tests
                 Package(gateway, 4, "AskEDMT3.db3", "/AskEDMT3.db3");
                 gateway.Write("files/AskEDMT3.db3", "A device database.");
 
-                string screens = Handset.Run("", "start ViewAdmin; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 7");
+                string screens = Handset.Run("", "start ViewAdmin; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 7; type userText jdoe");
 
-                Assert.Contains("[InstallMessage] TextView: Installing the update. Please wait...\n===", screens);
-                Assert.Contains("=== LoginActivity ===", Handset.Last(screens));
+                // The app starts afresh in a new process, which takes the commands after the restart.
+                Assert.Contains("[InstallMessage] TextView: Installing the update. Please wait...\n* the app's process ended\n=== LoginActivity ===", screens);
+                Assert.Contains("[userText] EditText: jdoe", Handset.Last(screens));
                 Assert.Contains("MelraviaApp.RestartApp: Starting", File.ReadAllText(Path.Combine(Handset.Home, "logcat.txt")));
             }
         }
