@@ -282,6 +282,13 @@ namespace MelraVia.MT.Android
 					throw;
 				}
 
+				// The engine's errors go to this file, beside the database; the gateway may ask for it.
+				MyComm.CFG.LocalLogfile = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "data", "MelraViaMT.log");
+				if (!System.IO.File.Exists(MyComm.CFG.LocalLogfile))
+				{
+					System.IO.File.Create(MyComm.CFG.LocalLogfile).Dispose();
+				}
+
 				// now instantiate a temporary dal to get the configuration information from
 				try
 				{
@@ -527,6 +534,7 @@ namespace MelraVia.MT.Android
 		void Engine_ErrorEvent(string ErrorMessage)
 		{
 			Log.Error("MelraviaApp.Engine_ErrorEvent", ErrorMessage);
+			System.IO.File.AppendAllText(MTApp.Engine.Comm.CFG.LocalLogfile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + ErrorMessage + "\r\n");
 
 			ErrorMessage = string.Empty;
 		}

@@ -15,6 +15,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -104,7 +105,7 @@ namespace MelraVia.Gateway
                 case "api/devicetransaction":
                     if (id.ToLowerInvariant() == "cleardownloadflag")
                     {
-                        ClearDownloadFlag(request.QueryString["DeviceID"]);
+                        ClearFlag(request.QueryString["DeviceID"], "Download");
                         Send(response, string.Empty);
                     }
                     else
@@ -116,6 +117,8 @@ namespace MelraVia.Gateway
                     if (id.ToLowerInvariant() == "postlogfile")
                     {
                         File.WriteAllText(Path.Combine(folder, "logs", request.QueryString["DeviceID"] + ".log"), body);
+                        // The order is carried out. The name is ID<id>_ESN<esn>_<yyMMdd_HHmmss>.
+                        ClearFlag(Regex.Match(request.QueryString["DeviceID"], "_ESN(.*)_\\d{6}_\\d{6}$").Groups[1].Value, "UploadLogfile");
                         Send(response, string.Empty);
                     }
                     else
@@ -163,13 +166,13 @@ namespace MelraVia.Gateway
             return status.ToString(Formatting.None);
         }
 
-        static void ClearDownloadFlag(string esn)
+        static void ClearFlag(string esn, string flag)
         {
             string file = Path.Combine(folder, "devices", esn + ".json");
             if (File.Exists(file))
             {
                 JObject device = JObject.Parse(File.ReadAllText(file));
-                device["Download"] = false;
+                device[flag] = false;
                 File.WriteAllText(file, device.ToString());
             }
         }

@@ -497,6 +497,10 @@ namespace StandIn
 
         public static void Kill()
         {
+            // What the process handed on before it ended (an installer's intent) still shows.
+            lock (notes)
+                foreach (string note in notes)
+                    screen.WriteLine("* " + note);
             screen.WriteLine("* the app's process ended");
             screen.Flush();
             logcat.Flush();
