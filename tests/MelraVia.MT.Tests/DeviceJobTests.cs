@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -141,6 +142,34 @@ namespace MelraVia.MT.Tests
                 Assert.Contains("[Online] TextView: Status: Online", screen);
                 Assert.Contains("* dialog: The Engine has fired the LockoutEvent, but that function is not implemented yet. [OK]", screen);
                 Assert.DoesNotContain("Looper.prepare", Logcat());
+            }
+        }
+
+        [Fact]
+        public void TheLogFileTheAppNamesGoesToTheGatewayWithTheEnginesErrors()
+        {
+            using (var gateway = new Gateway())
+            {
+                // A gateway version the engine can't read is an engine error; once it is logged, the
+                // gateway asks for the log file, with a data change waiting.
+                gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"GatewayVersion\": \"bad\"}");
+                gateway.Write("updates/7.txt", "1 1 LocationGroupTransaction {\"ID\":3,\"Name\":\"TRUCKS\"}");
+                string before = Handset.Home;
+                Task ask = Task.Run(() =>
+                {
+                    while (Handset.Home == before || !Logcat().Contains("MelraviaApp.Engine_ErrorEvent"))
+                        Thread.Sleep(200);
+                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"UploadLogfile\": true}");
+                });
+                Handset.Run(gateway.ServerSql, "wait 35");
+
+                Assert.True(ask.IsCompleted);
+                string sent = Directory.GetFiles(Path.Combine(gateway.Folder, "logs")).Single();
+                Assert.StartsWith("ID7_ESNEMU-0001_", Path.GetFileName(sent));
+                Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d BackgroundCommTask\(object args\) error: System.ArgumentException", File.ReadAllText(sent));
+                // The engine removed the file it sent and went on with the waiting change.
+                Assert.False(File.Exists(Path.Combine(Handset.Home, "data", "MelraViaMT.log")));
+                Assert.Empty(gateway.Read("updates/7.txt"));
             }
         }
 

@@ -165,22 +165,6 @@ namespace MelraVia.MT.Tests
         }
 
         [Fact]
-        public void TheLogFileIsUploadedAndThenRemoved()
-        {
-            gateway.Write("devices/TEST-ESN.json", "{\"ID\":7,\"UploadLogfile\":true}");
-            Device.Start(gateway.ServerSql);
-            string logfile = Path.GetTempFileName();
-            File.WriteAllLines(logfile, new[] { "started", "scanned C1" });
-            MTApp.Engine.Comm.CFG.LocalLogfile = logfile;
-
-            gateway.Sync(() => !File.Exists(logfile));
-
-            string kept = Directory.GetFiles(Path.Combine(gateway.Folder, "logs")).Single();
-            Assert.StartsWith("ID7_ESNTEST-ESN_", Path.GetFileName(kept));
-            Assert.Equal("started\r\nscanned C1\r\n", File.ReadAllText(kept));
-        }
-
-        [Fact]
         public void ADataBatchFileIsDownloadedAppliedAndDeleted()
         {
             gateway.Write("devices/TEST-ESN.json", "{\"ID\":7,\"DownloadData\":true}");

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using Xunit;
@@ -10,11 +11,23 @@ namespace MelraVia.MT.Tests
         // On the admin screen of a device with no gateway configured.
         const string ServerAddress = "type txtSAServerAddress {0}; click btnSASave; wait 3";
 
-        static void Package(Gateway gateway, int version, string name, string target)
+        /// <param name="files">Each file's name then its target.</param>
+        static void Package(Gateway gateway, int version, params string[] files)
         {
-            gateway.Write("files/EMU-0001.DownloadPackage.info", "<?xml version=\"1.0\" encoding=\"utf-8\" ?>", "<configuration>",
-                "<PackageSettings><add key=\"Version\" value=\"" + version + "\" /><add key=\"FileCount\" value=\"1\" /></PackageSettings>",
-                "<File-1><add key=\"Name\" value=\"" + name + "\" /><add key=\"Target\" value=\"" + target + "\" /></File-1>", "</configuration>");
+            var lines = new List<string> { "<?xml version=\"1.0\" encoding=\"utf-8\" ?>", "<configuration>",
+                "<PackageSettings><add key=\"Version\" value=\"" + version + "\" /><add key=\"FileCount\" value=\"" + files.Length / 2 + "\" /></PackageSettings>" };
+            for (int i = 0; i < files.Length; i += 2)
+                lines.Add("<File-" + (i / 2 + 1) + "><add key=\"Name\" value=\"" + files[i] + "\" /><add key=\"Target\" value=\"" + files[i + 1] + "\" /></File-" + (i / 2 + 1) + ">");
+            lines.Add("</configuration>");
+            gateway.Write("files/EMU-0001.DownloadPackage.info", lines.ToArray());
+        }
+
+        /// <summary>An apk whose manifest has a versionCode above the app's.</summary>
+        static void NewerApk(Gateway gateway)
+        {
+            using (ZipArchive apk = ZipFile.Open(Path.Combine(gateway.Folder, "files", "com.melravia.mt.apk"), ZipArchiveMode.Create))
+            using (StreamWriter manifest = new StreamWriter(apk.CreateEntry("AndroidManifest.xml").Open()))
+                manifest.Write("<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\" package=\"com.melravia.mt\" android:versionCode=\"2\" android:versionName=\"1.1\" />");
         }
 
         [Fact]
@@ -61,13 +74,16 @@ namespace MelraVia.MT.Tests
         {
             using (var gateway = new Gateway())
             {
-                Package(gateway, 4, "AskEDMT3.db3", "/AskEDMT3.db3");
+                Package(gateway, 4, "com.melravia.mt.apk", "/com.melravia.mt.apk", "AskEDMT3.db3", "/AskEDMT3.db3");
+                NewerApk(gateway);
                 gateway.Write("files/AskEDMT3.db3", "A device database.");
 
                 string screens = Handset.Run("", "start ViewAdmin; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 7; type userText jdoe");
 
-                // The app starts afresh in a new process, which takes the commands after the restart.
-                Assert.Contains("[InstallMessage] TextView: Installing the update. Please wait...\n* the app's process ended\n=== LoginActivity ===", screens);
+                // The installer is asked before the process ends; the app starts afresh in a new
+                // process, which takes the commands after the restart.
+                Assert.Contains("[InstallMessage] TextView: Installing the update. Please wait...\n* install: "
+                    + Path.Combine(Handset.Home, "sdcard", "data", "com.melravia.mt.apk") + "\n* the app's process ended\n=== LoginActivity ===", screens);
                 Assert.Contains("[userText] EditText: jdoe", Handset.Last(screens));
                 Assert.Contains("MelraviaApp.RestartApp: Starting", File.ReadAllText(Path.Combine(Handset.Home, "logcat.txt")));
             }
@@ -79,9 +95,7 @@ namespace MelraVia.MT.Tests
             using (var gateway = new Gateway())
             {
                 Package(gateway, 5, "com.melravia.mt.apk", "/com.melravia.mt.apk");
-                using (ZipArchive apk = ZipFile.Open(Path.Combine(gateway.Folder, "files", "com.melravia.mt.apk"), ZipArchiveMode.Create))
-                using (StreamWriter manifest = new StreamWriter(apk.CreateEntry("AndroidManifest.xml").Open()))
-                    manifest.Write("<manifest xmlns:android=\"http://schemas.android.com/apk/res/android\" package=\"com.melravia.mt\" android:versionCode=\"2\" android:versionName=\"1.1\" />");
+                NewerApk(gateway);
 
                 string screens = Handset.Run("", "start ViewAdmin; click btnSASave; " + string.Format(ServerAddress, gateway.Uri) + "; click InstallButton; wait 3");
 
