@@ -107,13 +107,7 @@ namespace MelraVia.MT.Tests
             {
                 gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Reboot\": true}");
                 // The gateway asks for one reboot: it stops once the app has scheduled its restart.
-                string before = Handset.Home;
-                Task reboot = Task.Run(() =>
-                {
-                    while (Handset.Home == before || !Logcat().Contains("MelraviaApp.RestartApp: Exiting"))
-                        Thread.Sleep(200);
-                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7}");
-                });
+                Task reboot = WhenLogged("MelraviaApp.RestartApp: Exiting", gateway, "{\"ID\": 7}");
                 string screens = Handset.Run(gateway.ServerSql, "wait 25; " + Login);
 
                 Assert.True(reboot.IsCompleted);
@@ -129,13 +123,7 @@ namespace MelraVia.MT.Tests
             {
                 gateway.Write("devices/EMU-0001.json", "{\"ID\": 7}");
                 // The gateway locks the device once Settings shows.
-                string before = Handset.Home;
-                Task lockout = Task.Run(() =>
-                {
-                    while (Handset.Home == before || !Logcat().Contains("SettingsActivity.OnResume: Exiting"))
-                        Thread.Sleep(200);
-                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"Lockout\": true}");
-                });
+                Task lockout = WhenLogged("SettingsActivity.OnResume: Exiting", gateway, "{\"ID\": 7, \"Lockout\": true}");
                 string screen = Handset.Last(Handset.Run(gateway.ServerSql + "UPDATE tblConfig SET iDeviceID = 0;", Login + "; wait 25"));
 
                 Assert.True(lockout.IsCompleted);
@@ -154,13 +142,7 @@ namespace MelraVia.MT.Tests
                 // gateway asks for the log file, with a data change waiting.
                 gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"GatewayVersion\": \"bad\"}");
                 gateway.Write("updates/7.txt", "1 1 LocationGroupTransaction {\"ID\":3,\"Name\":\"TRUCKS\"}");
-                string before = Handset.Home;
-                Task ask = Task.Run(() =>
-                {
-                    while (Handset.Home == before || !Logcat().Contains("MelraviaApp.Engine_ErrorEvent"))
-                        Thread.Sleep(200);
-                    gateway.Write("devices/EMU-0001.json", "{\"ID\": 7, \"UploadLogfile\": true}");
-                });
+                Task ask = WhenLogged("MelraviaApp.Engine_ErrorEvent", gateway, "{\"ID\": 7, \"UploadLogfile\": true}");
                 Handset.Run(gateway.ServerSql, "wait 35");
 
                 Assert.True(ask.IsCompleted);
@@ -171,6 +153,18 @@ namespace MelraVia.MT.Tests
                 Assert.False(File.Exists(Path.Combine(Handset.Home, "data", "MelraViaMT.log")));
                 Assert.Empty(gateway.Read("updates/7.txt"));
             }
+        }
+
+        /// <summary>Once the next handset's logcat shows LINE, the gateway answers it with DEVICE.</summary>
+        static Task WhenLogged(string line, Gateway gateway, string device)
+        {
+            string before = Handset.Home;
+            return Task.Run(() =>
+            {
+                while (Handset.Home == before || !Logcat().Contains(line))
+                    Thread.Sleep(200);
+                gateway.Write("devices/EMU-0001.json", device);
+            });
         }
 
         static string Logcat()
