@@ -55,6 +55,7 @@ namespace MelraVia.Client.Download
         private int LastPct = 0;
         public static int Percent = 0;
         public static bool Error = false;
+        private static bool Completed = false;
 
         public delegate void CopyProgressEvent(string Filename, Int32 Pct);
         public CopyProgressEvent OnCopyProgressEvent;
@@ -77,6 +78,7 @@ namespace MelraVia.Client.Download
 
             ContentDeliveryClient.Percent = 0;
             ContentDeliveryClient.Error = false;
+            ContentDeliveryClient.Completed = false;
 
             // A non-empty DefaultRCDShost overrides RCDShost.
             if (!string.IsNullOrEmpty(DefaultRCDShost)) _host = DefaultRCDShost;
@@ -86,7 +88,7 @@ namespace MelraVia.Client.Download
 
             if (!HostIsLocalDrive)
             {
-                addr = _host + "/home/Download?DeviceID=" + _deviceid + "&FileName=" + RemoteFile;
+                addr = _host + "/home/Download?DeviceID=" + _deviceid + "&FileName=" + Uri.EscapeDataString(RemoteFile);
                 if (Compression == CompressionMethod.None)
                 {
                     // Without this flag the service is melravia for compressed content.
@@ -114,16 +116,27 @@ namespace MelraVia.Client.Download
 
                 System.Threading.Tasks.Task.Factory.StartNew(() =>
                 {
-                    client.DownloadFileAsync(new Uri(addr), LocalFile);
+                    try
+                    {
+                        client.DownloadFileAsync(new Uri(addr), LocalFile);
+                    }
+                    catch
+                    {
+                        // A download that cannot start never reaches the completed handler, so
+                        // the wait below is ended here.
+                        Error = true;
+                        Percent = 100;
+                        Completed = true;
+                    }
                 });
             }
 
             RaiseProgress(LocalFile, LastPct);
 
-            // Blocks the caller until the completed handler sets Percent to 100, which it does on
-            // both success and error, and polls every 10 ms so progress is only raised when the
-            // value grows.
-            while (Percent < 100)
+            // Blocks the caller until the completed handler has run, on both success and error (or
+            // a start that throws, above): progress events may still come after it, so Percent does
+            // not end the wait. It polls every 10 ms so progress is only raised when the value grows.
+            while (!Completed)
             {
                 if (LastPct < Percent)
                 {
@@ -135,8 +148,8 @@ namespace MelraVia.Client.Download
 
 
             // With Deflate the downloaded file holds compressed bytes; Decompress writes the
-            // unpacked content back over the same path.
-            if (Compression == CompressionMethod.Deflate)
+            // unpacked content back over the same path. A failed download is not decompressed.
+            if (Compression == CompressionMethod.Deflate && !Error)
             {
                 Decompress(LocalFile);
             }
@@ -164,13 +177,14 @@ namespace MelraVia.Client.Download
         {
             if (e.Error != null) // could be a timeout
             {
-                // Percent is set to 100 here as well, so the wait loop in Download ends and the
-                // method returns false.
+                // Percent is set to 100 here as well, and the method returns false once the wait
+                // loop in Download ends.
                 Error = true;
                 Percent = 100;
             }
 
             Percent = 100;
+            Completed = true;
         }
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

@@ -125,6 +125,7 @@ namespace MelraVia.Client.DownloadManager
                 throw new Exception("Download path has not been set");
             }
 
+            cdc.OnCopyProgressEvent -= new MelraVia.Client.Download.ContentDeliveryClient.CopyProgressEvent(cdc_copyprogress);
             cdc.OnCopyProgressEvent += new MelraVia.Client.Download.ContentDeliveryClient.CopyProgressEvent(cdc_copyprogress);
             cdc.Compression = Compression;
             cdc.DeviceID = DeviceID;

@@ -161,8 +161,8 @@ namespace MelraVia.MT.BLL
 
         /// <summary>
         /// Runs each flag in list order and stops at the first one that returns false. Later flags
-        /// may then never run. With no items nothing runs and the result is true. Unlike
-        /// InspectControlFlags, a null Flags list is not checked here.
+        /// may then never run. With no items nothing runs and the result is true. As in
+        /// InspectControlFlags, a null Flags list means no flags.
         /// </summary>
         bool IFlagProcessor.HandleActionFlagsOnFinish(MelraViaAction action, List<Item> sortedItems)
         {
@@ -174,7 +174,7 @@ namespace MelraVia.MT.BLL
                 // Seals must come out before the handlers run. Otherwise seals would be counted in
                 // items.Count and could be picked as parent or last item.
                 SaveSeals();
-                foreach (ActionFlag flag in action.Flags)
+                foreach (ActionFlag flag in action.Flags ?? new List<ActionFlag>())
                 {
                     retVal = HandleFlag(flag);
                     if(retVal == false)
@@ -565,17 +565,18 @@ namespace MelraVia.MT.BLL
 
         private bool Flag49()
         {
+            bool retVal = true;
             foreach (Item itm in items)
             {
-                HandleAssignmentWithConditionFlags(itm, selectedLocation);
+                if (!HandleAssignmentWithConditionFlags(itm, selectedLocation))
+                    retVal = false;
             }
-            return true;
+            return retVal;
         }
 
         /// <summary>
         /// FindLowestLevelItem returns the last item, so in the ascending list that is the highest
-        /// Level. Only the last HandleAssignment result is returned, so an earlier conflict failure
-        /// can be overwritten by a later success.
+        /// Level. Every item is handled; one conflict failure fails the flag.
         /// </summary>
         private bool Flag51()
         {
@@ -585,15 +586,15 @@ namespace MelraVia.MT.BLL
             //Assign all to this item's assignment (denote order of list per level (min to max))
             foreach (Item itm in items)
             {
-                if (itmKeep != itm)
-                    retVal = HandleAssignmentWithConditionFlags(itm, itmKeep.AssignedToLocation);
+                if (itmKeep != itm && !HandleAssignmentWithConditionFlags(itm, itmKeep.AssignedToLocation))
+                    retVal = false;
             }
 
             return retVal;
         }
 
         /// <summary>
-        /// FindHighestLevelItem returns index 0, the lowest Level. The same last-result rule
+        /// FindHighestLevelItem returns index 0, the lowest Level. The same rule on failures
         /// applies.
         /// </summary>
         private bool Flag52()
@@ -604,8 +605,8 @@ namespace MelraVia.MT.BLL
             //Assign all to this item's assignment (denote order of list per level (min to max))
             foreach (Item itm in items)
             {
-               if (itmKeep != itm)                    
-                        retVal = HandleAssignmentWithConditionFlags(itm, itmKeep.AssignedToLocation);                                
+               if (itmKeep != itm && !HandleAssignmentWithConditionFlags(itm, itmKeep.AssignedToLocation))
+                        retVal = false;
             }
             
             return retVal;

@@ -859,7 +859,8 @@ namespace MelraVia.MT.Communication
 
         /// <summary>
         /// Each line is "ID Cmd ObjectType {json}"; Data starts at the first brace so spaces inside
-        /// the JSON survive. Stops at the first update not applied; an empty file returns false.
+        /// the JSON survive. Blank lines are passed over. Stops at the first update not applied; an
+        /// empty file returns false.
         /// </summary>
         public bool ProcessDataBatchFile(string FileName)
         {
@@ -883,6 +884,10 @@ namespace MelraVia.MT.Communication
                     while (sr.EndOfStream == false)
                     {
                         line = sr.ReadLine();
+                        if (line.Trim().Length == 0)
+                        {
+                            continue;
+                        }
 
                         parts = line.Split(' ');
                         dt.ID = Convert.ToInt32(parts[0]);

@@ -784,16 +784,22 @@ namespace MelraVia.MT
                 engine.dataBatchFileRecordCount = engine.Comm.ProcessDataBatchFileCountRecords(dataBatchFileName);
 
                 // The handler is attached only while the batch file is processed, so detail events
-                // count toward the batch progress only during this step.
+                // count toward the batch progress only during this step; it comes off even when
+                // processing throws.
                 engine.Comm.DownloadDetailTransactionEvent += new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
-                engine.Comm.ProcessDataBatchFile(dataBatchFileName);
-                /// delete after using
-                engine.Comm.DeleteDataBatchFile(dataBatchFileName);
-
-                /// must reset once loaded or it'll repeat and reboot
-                engine.dataBatchFileExists = false;
-                engine.Comm.DownloadDetailTransactionEvent -= new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
-                engine.OnProgressEvent(MaterialTrackerEngine.ProgressOptions.Hide);
+                try
+                {
+                    engine.Comm.ProcessDataBatchFile(dataBatchFileName);
+                    /// delete after using
+                    engine.Comm.DeleteDataBatchFile(dataBatchFileName);
+                }
+                finally
+                {
+                    /// must reset once loaded or it'll repeat and reboot
+                    engine.dataBatchFileExists = false;
+                    engine.Comm.DownloadDetailTransactionEvent -= new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
+                    engine.OnProgressEvent(MaterialTrackerEngine.ProgressOptions.Hide);
+                }
             }
 
             /// 
@@ -907,20 +913,27 @@ namespace MelraVia.MT
                     {
                         engine.Comm.DownloadDetailTransactionEvent += new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
                         // Downloads repeat while the server reports more updates; UploadFirst
-                        // breaks out as soon as new local transactions are queued.
-                        while (ServerUpdatesExists)
+                        // breaks out as soon as new local transactions are queued. The handler
+                        // comes off even when a download throws.
+                        try
                         {
-                            ServerUpdatesExists = engine.Comm.DownloadUpdates();
-                            engine.ResetInactivityCounter();
+                            while (ServerUpdatesExists)
+                            {
+                                ServerUpdatesExists = engine.Comm.DownloadUpdates();
+                                engine.ResetInactivityCounter();
 
-                            /// 
-                            /// if PriorityOption.Upload and we're transactionQueueDirty, then break out so we can upload
-                            /// otherwise we will indefinitely download till it closes up
-                            /// 
-                            if (engine.transactionQueueDirty && engine.deviceCommPriorty == PriorityOption.UploadFirst)
-                                break;
+                                /// 
+                                /// if PriorityOption.Upload and we're transactionQueueDirty, then break out so we can upload
+                                /// otherwise we will indefinitely download till it closes up
+                                /// 
+                                if (engine.transactionQueueDirty && engine.deviceCommPriorty == PriorityOption.UploadFirst)
+                                    break;
+                            }
                         }
-                        engine.Comm.DownloadDetailTransactionEvent -= new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
+                        finally
+                        {
+                            engine.Comm.DownloadDetailTransactionEvent -= new CommController.OnDownloadDetailTransaction(Comm_DownloadDetailTransactionEvent);
+                        }
                     }
 
                     if (QueuedCount > 0)

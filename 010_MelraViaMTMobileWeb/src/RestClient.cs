@@ -42,8 +42,7 @@ namespace MelraVia.MT.Mobile.Web
             oRequest.Timeout = 30000;
             oRequest.Method = "GET";
 
-            // Unlike the other methods there is no catch here, so network and HTTP errors reach
-            // the caller.
+            // As in WriteServer and DeleteEntity, network and HTTP errors reach the caller.
             HttpWebResponse oResponse = (HttpWebResponse)oRequest.GetResponse();
 
             Stream stream = oResponse.GetResponseStream();
@@ -72,8 +71,8 @@ namespace MelraVia.MT.Mobile.Web
             StringBuilder bodyparameters = null;
             Stream outputstream = null;
 
-            // Any failure, including a non-success HTTP status, is swallowed and an empty string
-            // is returned, so callers cannot tell failure from an empty body.
+            // Any failure, including a non-success HTTP status, reaches the caller, so an empty
+            // string is always an empty body.
             try
             {
                 this.CheckCertificate(this.m_BaseAddress);
@@ -119,7 +118,9 @@ namespace MelraVia.MT.Mobile.Web
                 oRequest = null;
             }
             catch
-            { }
+            {
+                throw;
+            }
 
 
             return data;
@@ -159,7 +160,9 @@ namespace MelraVia.MT.Mobile.Web
                 oRequest = null;
             }
             catch
-            { }
+            {
+                throw;
+            }
 
             return data;
         }
@@ -197,7 +200,8 @@ namespace MelraVia.MT.Mobile.Web
                 bytesRead = reader.Read(buffer, 0, iSize);
 
                 // The read size is cut using ContentLength. With 1000 bytes, after 768 bytes 768 +
-                // 256 > 1000, so the next read asks for 232.
+                // 256 > 1000, so the next read asks for 232. A length of -1 (not sent) reads to the
+                // end of the stream.
                 int imgSize = (int)respuesta.ContentLength;
 
                 while (bytesRead > 0)
@@ -205,7 +209,7 @@ namespace MelraVia.MT.Mobile.Web
                     raidFile.Write(buffer, 0, bytesRead);
                     totalBytes += bytesRead;
 
-                    if (totalBytes + iSize > imgSize)
+                    if (imgSize >= 0 && totalBytes + iSize > imgSize)
                     {
                         iSize = (imgSize - totalBytes);
                     }

@@ -25,8 +25,11 @@ namespace MelraVia.MT.Shared
         public void StartServer()
         {
             server = null;
-            server = new TcpListener(localAddr, 13000);
-            server.Start();
+            // The field is set only once the listener has started, so a port in use leaves
+            // ServerStarted false.
+            TcpListener listener = new TcpListener(localAddr, 13000);
+            listener.Start();
+            server = listener;
         }
 
         /// <summary>
@@ -48,12 +51,11 @@ namespace MelraVia.MT.Shared
                 NetworkStream stream = client.GetStream();
 
                 // Reading stops only when the sender closes its connection, as SendToServer does
-                // on leaving its using block. Each pass replaces inValue, so only the last chunk
-                // of up to 256 bytes is returned.
+                // on leaving its using block. Each chunk of up to 256 bytes is appended.
                 while ((i = stream.Read(bytes, 0, bytes.Length)) != 0)
                 {
                     data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
-                    inValue = data.ToUpper();
+                    inValue += data.ToUpper();
                 }
 
                 client.Close();

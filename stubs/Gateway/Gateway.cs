@@ -49,8 +49,10 @@ namespace MelraVia.Gateway
                 }
                 catch (Exception e)
                 {
-                    // The device sees the connection dropped, as when a server fails.
+                    // The device sees a server error, as when a server fails (Mono's Abort still
+                    // answers, with the status set here).
                     Console.Error.WriteLine(e);
+                    context.Response.StatusCode = 500;
                     context.Response.Abort();
                 }
             }
