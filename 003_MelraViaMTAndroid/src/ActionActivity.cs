@@ -152,9 +152,7 @@ namespace MelraVia.MT.Android
                 // scan, because the overlay view is inflated fresh each time.
                 torchButton.Click += (by, i) =>
                 {
-                    MobileBarcodeScanner Scanner = new MobileBarcodeScanner();
-
-                    Scanner.ToggleTorch();
+                    scanner.ToggleTorch();
                 };
 
                 // Scan returns null when the user cancels. HandleScanResultZxing treats null or
@@ -329,9 +327,11 @@ namespace MelraVia.MT.Android
                             UpdateLocation();
 
                             // If attribute entry is pending, it opens after a location scan as
-                            // well as after an item scan.
+                            // well as after an item scan, once.
                             if (enterAttributes)
                             {
+                                enterAttributes = false;
+                                MelraviaApp.Instance.CurrentAsset = MTApp.Engine.ShoppingBag.SelectedItem;
                                 StartActivity(typeof(AttributeActivity));
                             }
 

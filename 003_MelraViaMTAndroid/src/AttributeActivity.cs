@@ -78,7 +78,7 @@ namespace MelraVia.MT.Android
         }
 
         /// <summary>
-        /// An empty entry fails validation. The entry field's visibility is set from the result.
+        /// An empty entry fails validation, which shows the validation message.
         /// </summary>
         private bool EntryValidated()
         {
@@ -97,14 +97,14 @@ namespace MelraVia.MT.Android
                 blnReturn = true;
             }
 
-            txtSeal.Visibility = view;
+            FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage).Visibility = view;
 
             return blnReturn;
         }
 
         /// <summary>
-        /// Called from OnResume, so the click handler is attached again each time the screen
-        /// resumes.
+        /// Called from OnResume, so the click handler is removed before it is attached and a tap
+        /// acts once.
         /// </summary>
         private void InitializeButtons()
         {
@@ -112,6 +112,7 @@ namespace MelraVia.MT.Android
             try
             {
                 Button attributeButton = FindViewById<Button>(Resource.Id.btnAttEnterName);
+                attributeButton.Click -= AttributeContinueButton_ClickHandler;
                 attributeButton.Click += AttributeContinueButton_ClickHandler;
 
                 TextView seal1Validation = FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage);

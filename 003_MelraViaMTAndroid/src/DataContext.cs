@@ -97,7 +97,7 @@ namespace MelraVia.MT.Android
 		/// <summary>
 		/// Makes sure the database file exists, copying it from the app assets when missing.
 		/// </summary>
-		/// <returns>The full path to the database file, or an empty string on failure</returns>
+		/// <returns>The full path to the database file; a failure throws DbNotFound</returns>
 		/// <param name="context">The calling context</param>
 		public static string DatabaseExists(global::Android.Content.Context context)
 		{
@@ -105,8 +105,7 @@ namespace MelraVia.MT.Android
 			try
 			{	
 				string dbPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-				// This path is under a "data" folder, while Connect looks directly in the Personal
-				// folder, so the two resolve to different files.
+				// This path is under a "data" folder, where Connect looks too.
 				string fullPathToDb = System.IO.Path.Combine(dbPath + "/data", databaseName);
                 
                 if(!System.IO.Directory.Exists(dbPath + "/data"))
@@ -138,9 +137,7 @@ namespace MelraVia.MT.Android
 			}
 			catch(Exception e)
 			{
-				// On any failure the caller gets an empty path, which becomes a connection string
-				// of just "Data Source=".
-				return "";
+				throw new MTAndroidException(e, new string[] { databaseName }, MTAndroidException.ExceptionTypeEnum.DbNotFound);
 			}
 		}
 		
@@ -161,10 +158,9 @@ namespace MelraVia.MT.Android
 		/// <param name="filename">A given file name.</param>
 		public static string GetLocalFilePath(string filename)
 		{
-			// Get the device working directory
-			string path = Path.Combine(global::Android.OS.Environment.DataDirectory.AbsolutePath, filename);
-			// Copy errors are swallowed, so the returned path may point to a file that does not
-			// exist.
+			// Get the app's own folder, which it can write
+			string path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), filename);
+			// A copy error throws DbNotFound.
 			CopyDatabaseIfNotExists(path);
 			
 			return path;
@@ -196,7 +192,7 @@ namespace MelraVia.MT.Android
 			}
 			}catch(Exception e)
 			{
-				
+				throw new MTAndroidException(e, new string[] { dbPath }, MTAndroidException.ExceptionTypeEnum.DbNotFound);
 			}
 		}
 
@@ -224,9 +220,11 @@ namespace MelraVia.MT.Android
 	                	}
 	            	}
 					
-	            	// The result of the recursive call is discarded, so only files directly inside
-	            	// the immediate subfolders can be found.
-	            	GetDatabaseLocation(d, name);
+	            	currentDir = GetDatabaseLocation(d, name);
+	            	if (currentDir != string.Empty)
+	            	{
+	            		return currentDir;
+	            	}
 	        	}
 			}
 	    	catch (System.Exception excpt) 
@@ -252,9 +250,7 @@ namespace MelraVia.MT.Android
 	            	{
 		                fileList.Add(Path.GetFileName(f));
 	            	}
-	            	// The recursive result is discarded, so only files one level below dir end up
-	            	// in the list.
-	            	GetFileList(d);
+	            	fileList.AddRange(GetFileList(d));
 				}
 			}
 	    	catch (System.Exception excpt) 
@@ -271,7 +267,7 @@ namespace MelraVia.MT.Android
 		public void Connect()
 		{
 			string dbPath = System.Environment.GetFolderPath (System.Environment.SpecialFolder.Personal);
-			dbPath += "/" + DataContext.databaseName;
+			dbPath += "/data/" + DataContext.databaseName;
 
             // When the file is missing, no exception is thrown and the connection stays null.
             if(File.Exists(dbPath) == true)

@@ -111,11 +111,8 @@ namespace MelraVia.MT.Android
 		/// <param name="item">The menu item</param>
 		public override bool OnContextItemSelected(IMenuItem item)
 		{
-			// The result of the handler is ignored, and the base result is returned whether or not
-			// the item was handled.
-			this.MenuSelectionHandler(item);
-		
-			return base.OnContextItemSelected(item);
+			// An item the handler took is reported as handled; others go to the base class.
+			return this.MenuSelectionHandler(item) || base.OnContextItemSelected(item);
 		}
 
 		/// <summary>
@@ -222,8 +219,9 @@ namespace MelraVia.MT.Android
 		/// </summary>
 		protected void PlayFound()
 		{
-			// Each call replaces the field without releasing the previous player; only OnPause
-			// releases the last one.
+			// The previous player is released before the field is replaced; OnPause releases the
+			// last one.
+			if (player != null) player.Release();
 			player = MediaPlayer.Create(this, Resource.Raw.found);
 			player.Start();
 		}
@@ -233,6 +231,7 @@ namespace MelraVia.MT.Android
 		/// </summary>
 		protected void PlayNotFound()
 		{
+			if (player != null) player.Release();
 			player = MediaPlayer.Create(this, Resource.Raw.notfound);
 			player.Start();
 		}
@@ -260,7 +259,7 @@ namespace MelraVia.MT.Android
 					// Only update location name if the TextView does not already hold the correct value.
 					if (MTApp.Engine.CurrentUser != null)
 					{
-						string precName = MTApp.Engine.CurrentUser.Precinct.Name;
+						string precName = MTApp.Engine.CurrentUser.Precinct?.Name;
 						// Comparing against the raw precinct name: once the text carries the
 						// "Device Location: " prefix this is never equal, so the text is rewritten
 						// on every call.

@@ -331,6 +331,10 @@ namespace MelraVia.MT.Android
 					MTApp.Engine.Load();
 					MTApp.Engine.StartTask(true);
 
+					// at this point the engine is initialized properly; after an error before it the
+					// next call tries again (the comm steps below may fail while offline)
+					engineInitialized = true;
+
                     // once all this is setup, then we are ready to fire up the comm controller
                     try
                     {
@@ -390,9 +394,6 @@ namespace MelraVia.MT.Android
 					string ExceptionMessage = exp.ToString();
 					Log.Error("MelraviaApp.InitApplication", ExceptionMessage);
 				}
-
-                // at this point the application is initialized properly
-                engineInitialized = true;
 			}
 		}
 

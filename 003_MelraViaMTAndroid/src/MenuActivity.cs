@@ -258,7 +258,7 @@ namespace MelraVia.MT.Android
                     source = "scanner";
 
                 // Line breaks are stripped because the scanner may append them to the barcode.
-                String dataString = i.GetStringExtra(DATA_STRING_TAG).Replace("\n", "").Replace("\r", "");
+                String dataString = i.GetStringExtra(DATA_STRING_TAG)?.Replace("\n", "").Replace("\r", "");
 
                 // [V1.3] Decoded date must not be null nor empty.
                 if (source.Equals("scanner") && dataString != null && dataString.Length > 0 && !string.IsNullOrEmpty(dataString))

@@ -13,8 +13,7 @@ using System.Threading;
 namespace MelraVia.MT.Android
 {
     /// <summary>
-    /// Listens on port 13000 on all interfaces while SendToServer connects to that same port on
-    /// loopback.
+    /// Listens on port 13000 on loopback, where SendToServer connects.
     /// </summary>
     class TcpTest
     {
@@ -30,7 +29,7 @@ namespace MelraVia.MT.Android
         {
             try
             {
-                TcpListener tcpListener = new TcpListener(IPAddress.Any, port);
+                TcpListener tcpListener = new TcpListener(localAddress, port);
                 tcpListener.Start();
                 // Busy-polls Pending with no sleep and never exits, so Test blocks its calling
                 // thread for good.
@@ -111,6 +110,11 @@ namespace MelraVia.MT.Android
                     // Process the data sent by the client.
                     data = Encoding.ASCII.GetString(bytes, 0, i).ToUpper();
                 }
+            }
+            catch (Exception ex)
+            {
+                // A client that drops its connection ends this worker thread, not the app.
+                Log.Error("ClientWorking.DoSomethingWithClient", ex.ToString());
             }
             finally
             {

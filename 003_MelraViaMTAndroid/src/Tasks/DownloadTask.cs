@@ -120,8 +120,8 @@ namespace MelraVia.MT.Android.Tasks
                     _readyToInstall = cds.Validate();
                 }
 
-                // Cleared after every check, with or without a package, so the engine handles the
-                // device's status again.
+                // Cleared after every check, with or without a package (or, below, an error), so the
+                // engine handles the device's status again.
                 ClearDownloadFlag();
 
                 if (_readyToInstall)
@@ -142,6 +142,7 @@ namespace MelraVia.MT.Android.Tasks
             catch (System.Exception ex)
             {
                 Log.Error("DownloadTask.Download", ex.ToString());
+                ClearDownloadFlag();
             }
             finally
             {
