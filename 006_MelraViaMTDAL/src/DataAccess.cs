@@ -100,9 +100,10 @@ namespace MelraVia.MT.DAL
             dal.GetElections(elections);
 
             // Locations depend on groups, so the location cache is emptied here along with them;
-            // CacheLocationsByGroup fills it again.
+            // CacheLocationsByGroup fills it again, for any group.
             locationGroups.Clear();
             locations.Clear();
+            lastLocationGroupID = 0;
             dal.GetLocationGroups(locationGroups);
 
 
@@ -313,9 +314,9 @@ namespace MelraVia.MT.DAL
                 dal.GetUserActions(localUser);
 
                 localUser.Location = LookupLocation(localUser.Location.ID);
-                // Location and Precinct are both looked up from Location.ID, after Location has
-                // already been replaced by the cached instance.
-                localUser.Precinct = LookupLocation(localUser.Location.ID);
+                // Precinct is looked up from its own ID, so a location that is not found does not
+                // stop the login here.
+                localUser.Precinct = LookupLocation(localUser.Precinct.ID);
 
                 // The statuses list must already be loaded by SetupData before this call.
                 dal.GetActionStatusLocation(localUser.Role.Actions,statuses);

@@ -36,6 +36,7 @@ namespace MelraVia.MT.Mobile.Data
                 cmd.Prepare();
 
                 cmd.ExecuteNonQuery();
+                cmd.Dispose();
             }
             catch (Exception e)
             {
@@ -92,6 +93,12 @@ namespace MelraVia.MT.Mobile.Data
                         Log(e.Message);
                         throw new MelraViaException(e, m_ConnectionString);
                     }
+                }
+                else
+                {
+                    m_DeviceDBConnection = null;
+                    Log(e.Message);
+                    throw new MelraViaException(e, m_ConnectionString);
                 }
             }
             catch (Exception e)
@@ -157,6 +164,7 @@ namespace MelraVia.MT.Mobile.Data
                 SqliteCommand cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "DELETE FROM tblTxQueue WHERE iTxID = " + txID.ToString();
                 cmd.ExecuteNonQuery();
+                cmd.Dispose();
             }
             catch (Exception e)
             {
@@ -223,6 +231,12 @@ namespace MelraVia.MT.Mobile.Data
                     int locID = Convert.ToInt32(rdr["iLocationID"]);
 
                     var action = ActionList.Find(x => x.ID == actID);
+
+                    // Rows of actions outside the list are passed over.
+                    if (action == null)
+                    {
+                        continue;
+                    }
 
                     action.TargetStatus = StatusList.Find(x => x.ID == stsID);
                     action.TargetLocation = Location.CreateInstance(locID);
@@ -476,11 +490,12 @@ namespace MelraVia.MT.Mobile.Data
                     item.Attributes = new List<ItemAttribute>();
                 }
 
-                item.Attributes.Add(ItemAttribute.CreateInstance(0));
-                item.Attributes[0].Name = "UsedIn";
-                item.Attributes[0].Title = "Used in";
-                item.Attributes[0].IsLocal = true;
-                item.Attributes[0].Value = electionId.ToString();
+                ItemAttribute usedIn = ItemAttribute.CreateInstance(0);
+                item.Attributes.Add(usedIn);
+                usedIn.Name = "UsedIn";
+                usedIn.Title = "Used in";
+                usedIn.IsLocal = true;
+                usedIn.Value = electionId.ToString();
             }
 
             try
@@ -977,6 +992,9 @@ namespace MelraVia.MT.Mobile.Data
                         result.CreatedOn = Convert.ToDateTime(rdr["dtCreatedOn"]);
                         result.Data = Convert.ToString(rdr["nData"]);
                     }
+                    rdr.Close();
+
+                    rdr.Dispose();
                 }
             }
             catch (Exception e)
@@ -1382,6 +1400,7 @@ namespace MelraVia.MT.Mobile.Data
                 SqliteCommand cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "UPDATE tblConfig SET iDeviceID=" + LocalDeviceID.ToString();
                 cmd.ExecuteNonQuery();
+                cmd.Dispose();
             }
             catch (Exception e)
             {
@@ -1940,6 +1959,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -1980,6 +2000,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2020,6 +2041,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2060,6 +2082,7 @@ namespace MelraVia.MT.Mobile.Data
 
 				sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2104,6 +2127,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2148,6 +2172,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
                 sqlcmd.ExecuteNonQuery();
+                sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2192,6 +2217,7 @@ namespace MelraVia.MT.Mobile.Data
 
                 sqlcmd.Prepare();
 				sqlcmd.ExecuteNonQuery();
+				sqlcmd.Dispose();
             }
             catch (Exception e)
             {
@@ -2314,7 +2340,9 @@ namespace MelraVia.MT.Mobile.Data
         /// <returns></returns>
         Item AssetTransactionToItemInstance(AssetTransaction tx)
         {
-            Item result = LookupItem(tx.ItemID, tx.ElectionID);
+            // An item this device does not hold still takes the election's assignment; its own
+            // row is not there to update.
+            Item result = LookupItem(tx.ItemID, tx.ElectionID) ?? Item.CreateInstance(tx.ItemID);
 
             result.AssignedToLocation = Location.CreateInstance(tx.AssignedToLocation);
             result.Attributes = new List<ItemAttribute>();
