@@ -123,7 +123,7 @@ namespace MelraVia.MT.Tests
         {
             string screens = Handset.Run(MoreActions, Menu + "; click \"WAREHOUSE\"; click \"PACK\"; click btnActionBarScanC; scan B1; click btnAttEnterName; type txtAtt1Value SN-42; click btnAttEnterName; click btnActionBarContinueC");
 
-            Assert.Contains("=== AttributeActivity ===\n[BackButton] Button: BACK\n[ScreenTitle] TextView: GENERAL 2026\n[MenuButton] Button: MENU\n[SettingsButton] ImageButton:\n[DeviceLocation] TextView: Device Location: MAIN WAREHOUSE\n[ItemName] TextView: Attribute\n[txtAtt1Value] EditText:\n[btnAttEnterName] Button: ENTER\n===", screens);
+            Assert.Contains("=== AttributeActivity ===\n[BackButton] Button: BACK\n[ScreenTitle] TextView: GENERAL 2026\n[MenuButton] Button: MENU\n[SettingsButton] ImageButton:\n[DeviceLocation] TextView: Device Location: MAIN WAREHOUSE\n[ItemName] TextView: Attribute\n[txtAtt1Value] EditText:\n[lblregChangeAssetMessage] TextView: Please enter a value\n[btnAttEnterName] Button: ENTER\n===", screens);
             Assert.Contains("=== MenuActivity ===", Handset.Last(screens));
             Assert.Equal("SN-42", Query("SELECT nValue FROM tblItemAttributes WHERE iItemID = 4"));
             Assert.Contains("\"Value\":\"SN-42\",\"IsLocal\":false,\"IsDirty\":true", (string)Query("SELECT nData FROM tblTxQueue WHERE iActionID = 103"));

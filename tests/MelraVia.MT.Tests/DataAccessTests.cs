@@ -40,6 +40,10 @@ namespace MelraVia.MT.Tests
             Device.Execute("INSERT INTO tblElectionLocation VALUES (2, 21);");
             Assert.Single(MTApp.Engine.CacheLocationsByGroup(precincts, "", 0, false));
             Assert.Equal(2, MTApp.Engine.CacheLocationsByGroup(precincts, "", 0, true).Count);
+
+            // Loading the engine again empties the cache; the same group fills it again.
+            MTApp.Engine.Load();
+            Assert.Equal(2, MTApp.Engine.CacheLocationsByGroup(MTApp.Engine.LocationGroups.Single(g => g.Name == "PRECINCTS"), "", 0, false).Count);
         }
     }
 }

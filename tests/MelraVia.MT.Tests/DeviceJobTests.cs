@@ -21,6 +21,11 @@ namespace MelraVia.MT.Tests
             Assert.Contains("[Online] TextView: Status: Offline", screen);
             Assert.Contains("[ElectionName] TextView: GENERAL 2026", screen);
             Assert.DoesNotContain("DeviceID", screen);
+
+            // A user not yet given a location.
+            screen = Handset.Last(Handset.Run("INSERT INTO tblUsers VALUES (2, 'New Person', 'pw', 0, 'newp', 5);", "type userText newp; type passwordText pw; click login"));
+            Assert.Contains("[User] TextView: Hello New Person", screen);
+            Assert.Contains("[DeviceLocation] TextView: Device Location:\n", screen);
         }
 
         [Fact]

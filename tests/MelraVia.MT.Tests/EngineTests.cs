@@ -15,7 +15,8 @@ namespace MelraVia.MT.Tests
         [Fact]
         public void LoginFindsTheUserWithItsRoleEventsAndActions()
         {
-            Device.Start();
+            // The first target row is for an action outside the user's role.
+            Device.Start("INSERT INTO tblActionStatusLocation VALUES (99, 1, 10), (101, 3, 20);");
 
             User user = MTApp.Engine.UserLogin("JDOE", "secret");
 
@@ -24,6 +25,8 @@ namespace MelraVia.MT.Tests
             Assert.Equal(new[] { "WAREHOUSE", "LOOKUP" }, user.Role.Events.Select(e => e.Name));
             Assert.Equal(new[] { "RECEIVE", "DEPLOY" }, user.Role.Actions.Select(a => a.Name));
             Assert.Equal(new[] { 41, 20 }, user.Role.Actions[1].Flags.Select(f => f.ID));
+            Assert.Equal("DEPLOYED", user.Role.Actions[1].TargetStatus.Name);
+            Assert.Equal("PRECINCT 20", user.Role.Actions[1].TargetLocation.Name);
             Assert.Equal("GENERAL 2026", MTApp.Engine.CurrentElection.Name);
             Assert.Empty(Device.Messages);
         }
@@ -118,6 +121,7 @@ namespace MelraVia.MT.Tests
                 "2 1 UserTransaction {\"UserID\":2,\"Name\":\"Bob Roe\",\"Password\":\"pw\",\"LoginID\":\"broe\",\"LocationID\":20,\"RoleID\":5}",
                 "3 1 ElectionLocationTransaction {\"ElectionID\":3,\"LocationID\":21}",
                 "4 2 AssetTransaction {\"ItemID\":3,\"ElectionID\":2,\"AssignedToLocation\":21,\"PhysicalLocation\":20,\"StatusID\":3,\"Seal1\":\"S9\"}",
+                "",
                 "5 3 LocationTransaction {\"ID\":10}" });
 
             Assert.True(comm.ProcessDataBatchFile(batch));

@@ -117,6 +117,12 @@ namespace MelraVia.MT.Tests
             fp = Ready(action);
             Assert.True(fp.HandleActionFlagsOnFinish(action, new List<Item> { asset, Seal("S1") }));
             Assert.Equal(string.Empty, asset.Seal1);
+
+            // An action without a flag list passes, and the seal comes back to the caller's list.
+            var noFlags = new MelraViaAction { ID = 2, Name = "B" };
+            var items = new List<Item> { asset, Seal("S2") };
+            Assert.True(Ready(noFlags).HandleActionFlagsOnFinish(noFlags, items));
+            Assert.Equal(2, items.Count);
         }
 
         [Fact]
@@ -126,10 +132,22 @@ namespace MelraVia.MT.Tests
             MelraViaAction fail = Action(54, 49);
             IFlagProcessor fp = Ready(fail, selected);
             Item assigned = Asset(1, 1, 20), free = Asset(2, 1);
-            Assert.True(fp.HandleActionFlagsOnFinish(fail, new List<Item> { assigned, free }));
+            Assert.False(fp.HandleActionFlagsOnFinish(fail, new List<Item> { assigned, free }));
             Assert.Equal(new[] { "There is a conflict in assignment." }, fp.Errors);
             Assert.Equal(20, assigned.AssignedToLocation.ID);
             Assert.Equal(21, free.AssignedToLocation.ID);
+
+            // An early conflict fails flags 51 (to the highest level's assignment) and 52 (the
+            // lowest's) though a later asset takes the assignment.
+            foreach (int flag in new[] { 51, 52 })
+            {
+                MelraViaAction toKept = Action(54, flag);
+                fp = Ready(toKept);
+                Item late = Asset(2, 2);
+                var assets = new List<Item> { Asset(1, 1, 20), late, Asset(9, flag == 51 ? 3 : 0, 30) };
+                Assert.False(fp.HandleActionFlagsOnFinish(toKept, assets));
+                Assert.Equal(30, late.AssignedToLocation.ID);
+            }
 
             MelraViaAction warn = Action(53, 51);
             fp = Ready(warn);

@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using MelraVia.MT.Mobile.Web;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -75,7 +81,8 @@ namespace MelraVia.MT.Tests
                 "5 1 ElectionTransaction {\"ElectionID\":3,\"Name\":\"RUNOFF 2026\"}",
                 "6 1 ElectionLocationTransaction {\"ElectionID\":3,\"LocationID\":30}",
                 "7 2 ItemAttributeTransaction {\"ID\":1,\"ItemID\":3,\"Value\":\"SN-9\"}",
-                "8 2 AssetTransaction {\"ItemID\":3,\"ElectionID\":2,\"AssignedToLocation\":21,\"PhysicalLocation\":20,\"StatusID\":3,\"Seal1\":\"S9\"}");
+                "8 2 AssetTransaction {\"ItemID\":3,\"ElectionID\":2,\"AssignedToLocation\":21,\"PhysicalLocation\":20,\"StatusID\":3,\"Seal1\":\"S9\"}",
+                "9 2 AssetTransaction {\"ItemID\":99,\"ElectionID\":2,\"AssignedToLocation\":21,\"PhysicalLocation\":20,\"StatusID\":3}");
             Device.Start(gateway.ServerSql);
 
             gateway.Sync(() => gateway.Read("updates/7.txt").Length == 0);
@@ -88,7 +95,25 @@ namespace MelraVia.MT.Tests
             Assert.Equal(1L, Device.Scalar("SELECT COUNT(*) FROM tblAssignedLocation_Election WHERE iElectionID = 3 AND iLocationID = 30"));
             Assert.Equal("SN-9", Device.Scalar("SELECT nValue FROM tblItemAttributes WHERE iItemID = 3 AND iAttributeID = 1"));
             Assert.Equal("3 20 S9", Device.Scalar("SELECT iStatusID || ' ' || iPysicalLocationID || ' ' || nSeal1 FROM tblItems WHERE iItemID = 3"));
+            // An asset the device does not hold takes its assignment.
+            Assert.Equal(21, Device.Scalar("SELECT iLocationID FROM tblAssignedLocation_Election WHERE iItemID = 99"));
             Assert.DoesNotContain(gateway.Received(), r => r[2].StartsWith("Max="));
+        }
+
+        [Fact]
+        public void AChangeTheDeviceCannotReadStopsThePassesUntilItIsGoneThenTheNextIsAppliedOnce()
+        {
+            gateway.Write("devices/TEST-ESN.json", "{\"ID\":7}");
+            gateway.Write("updates/7.txt", "1 1 NoSuchTransaction {}");
+            Device.Start(gateway.ServerSql);
+            for (int pass = 1; pass <= 2; pass++)
+                gateway.Sync(() => gateway.Received().Count(r => r[1] == "/api/DownloadDetail/7") == pass);
+
+            gateway.Write("updates/7.txt", "2 1 LocationGroupTransaction {\"ID\":3,\"Name\":\"TRUCKS\"}");
+            gateway.Sync(() => gateway.Read("updates/7.txt").Length == 0);
+
+            Assert.Empty(gateway.Read("updates/7.txt"));
+            Assert.Equal("TRUCKS", Device.Scalar("SELECT nName FROM tblLocationGroups WHERE iLocationGroupID = 3"));
         }
 
         [Fact]
@@ -152,6 +177,22 @@ namespace MelraVia.MT.Tests
         }
 
         [Fact]
+        public void ALogFileTheGatewayFailsToTakeStaysOnTheDevice()
+        {
+            gateway.Write("devices/TEST-ESN.json", "{\"ID\":7,\"UploadLogfile\":true}");
+            // The gateway cannot keep log files.
+            Directory.Delete(Path.Combine(gateway.Folder, "logs"));
+            File.WriteAllText(Path.Combine(gateway.Folder, "logs"), "");
+            Device.Start(gateway.ServerSql);
+            MTApp.Engine.Comm.CFG.LocalLogfile = Path.GetTempFileName();
+            File.WriteAllText(MTApp.Engine.Comm.CFG.LocalLogfile, "An engine error");
+
+            gateway.Sync(() => gateway.Received().Any(r => r[1] == "/api/DeviceLog/PostLogFile"));
+
+            Assert.Equal("An engine error", File.ReadAllText(MTApp.Engine.Comm.CFG.LocalLogfile));
+        }
+
+        [Fact]
         public void DiagnosticsAreUploadedWhenTheGatewayAsks()
         {
             gateway.Write("devices/TEST-ESN.json", "{\"ID\":7,\"UploadDiagnostics\":true}");
@@ -177,6 +218,53 @@ namespace MelraVia.MT.Tests
 
             Assert.Equal("RUNOFF 2026", Device.Scalar("SELECT nName FROM tblElections WHERE iElectionID = 3"));
             Assert.Equal(0L, Device.Scalar("SELECT COUNT(*) FROM tblLocations WHERE iLocationID = 21"));
+        }
+
+        [Fact]
+        public void ADataBatchTheDeviceCannotReadIsTriedAgainThenAppliedWhole()
+        {
+            gateway.Write("devices/TEST-ESN.json", "{\"ID\":7,\"DownloadData\":true}");
+            gateway.Write("files/dd.TEST-ESN.dat", "1 1 NoSuchTransaction {}");
+            Device.Start(gateway.ServerSql);
+            for (int pass = 1; pass <= 2; pass++)
+                gateway.Sync(() => gateway.Received().Count(r => r[1].StartsWith("/Home/getfile/")) == pass);
+
+            gateway.Write("files/dd.TEST-ESN.dat",
+                "1 1 ElectionTransaction {\"ElectionID\":3,\"Name\":\"RUNOFF 2026\"}",
+                "2 1 LocationGroupTransaction {\"ID\":3,\"Name\":\"TRUCKS\"}");
+            gateway.Sync(() => gateway.Read("files/dd.TEST-ESN.dat").Length == 0);
+
+            Assert.Equal("RUNOFF 2026", Device.Scalar("SELECT nName FROM tblElections WHERE iElectionID = 3"));
+            Assert.Equal("TRUCKS", Device.Scalar("SELECT nName FROM tblLocationGroups WHERE iLocationGroupID = 3"));
+        }
+
+        [Fact]
+        public void ADataFileSentWithoutItsLengthIsDownloadedWhole()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string server = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            string batch = string.Join("\n", Enumerable.Range(1, 40).Select(i => i + " 3 LocationTransaction {\"ID\":" + i + "}"));
+            var listener = new HttpListener();
+            listener.Prefixes.Add(server);
+            listener.Start();
+            Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                context.Response.SendChunked = true;
+                using (var deflate = new DeflateStream(context.Response.OutputStream, CompressionMode.Compress))
+                    deflate.Write(Encoding.UTF8.GetBytes(batch), 0, Encoding.UTF8.GetByteCount(batch));
+                context.Response.Close();
+            });
+
+            var rest = new RestClient();
+            rest.SetBaseAddress(server + "api");
+            string local = Path.GetTempFileName();
+            Assert.True(rest.QueryServerDownloadFile(server + "Home/getfile/7/dd.TEST-ESN.dat", local + ".cmp"));
+            listener.Stop();
+
+            Assert.Equal(batch, File.ReadAllText(local));
         }
 
         [Fact]

@@ -1,6 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using MelraVia.Client.Download;
+using MelraVia.MT.Shared;
 using Xunit;
 
 namespace MelraVia.MT.Tests
@@ -87,6 +93,41 @@ namespace MelraVia.MT.Tests
                 Assert.Contains("[userText] EditText: jdoe", Handset.Last(screens));
                 Assert.Contains("MelraviaApp.RestartApp: Starting", File.ReadAllText(Path.Combine(Handset.Home, "logcat.txt")));
             }
+        }
+
+        [Fact]
+        public void APackageFileThatCannotBeHadIsAFailedDownload()
+        {
+            using (var gateway = new Gateway())
+            {
+                string local = Path.Combine(gateway.Folder, "readme.txt");
+                var client = new ContentDeliveryClient { RCDShost = "gateway", DeviceID = "EMU-0001" };
+                Task<bool> noHost = Task.Run(() => client.Download("readme.txt", local));
+                Assert.True(noHost.Wait(10000));
+                Assert.False(noHost.Result);
+
+                client = new ContentDeliveryClient { RCDShost = gateway.Uri, DeviceID = "EMU-0001", Compression = CompressionMethod.Deflate };
+                Assert.False(client.Download("readme.txt", local));
+            }
+        }
+
+        [Fact]
+        public void TheDownloadListenerStartsOnceItsPortIsFreeAndTakesALongRequestWhole()
+        {
+            var busy = new TcpListener(IPAddress.Loopback, 13000);
+            busy.Start();
+            var listener = new ProcessCommunicator();
+            Assert.ThrowsAny<SocketException>(() => listener.StartServer());
+            busy.Stop();
+            Assert.False(listener.ServerStarted);
+
+            listener.StartServer();
+            string request = "X EMU-0001 DOWNLOAD http://127.0.0.1:8088/" + new string('p', 300);
+            listener.SendToServer(request);
+            string received = listener.CheckServer();
+            ((TcpListener)typeof(ProcessCommunicator).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(listener)).Stop();
+
+            Assert.Equal(request.ToUpper(), received);
         }
 
         [Fact]
