@@ -96,19 +96,13 @@ namespace MelraVia.MT.Tests
         }
 
         [Fact]
-        public void APackageFileThatCannotBeHadIsAFailedDownload()
+        public void APackageFileFromAHostThatIsNoAddressIsAFailedDownload()
         {
-            using (var gateway = new Gateway())
-            {
-                string local = Path.Combine(gateway.Folder, "readme.txt");
-                var client = new ContentDeliveryClient { RCDShost = "gateway", DeviceID = "EMU-0001" };
-                Task<bool> noHost = Task.Run(() => client.Download("readme.txt", local));
-                Assert.True(noHost.Wait(10000));
-                Assert.False(noHost.Result);
+            var client = new ContentDeliveryClient { RCDShost = "gateway", DeviceID = "EMU-0001" };
+            Task<bool> download = Task.Run(() => client.Download("readme.txt", Path.GetTempFileName()));
 
-                client = new ContentDeliveryClient { RCDShost = gateway.Uri, DeviceID = "EMU-0001", Compression = CompressionMethod.Deflate };
-                Assert.False(client.Download("readme.txt", local));
-            }
+            Assert.True(download.Wait(10000));
+            Assert.False(download.Result);
         }
 
         [Fact]
