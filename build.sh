@@ -13,9 +13,9 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -q "${need[@]}"
 fi
 
-db=003_MelraViaMTAndroid/Assets/AskEDMT3.db3
+db=MelraVia.MT.Android/Assets/AskEDMT3.db3
 rm -f "$db"
-sqlite3 "$db" < 003_MelraViaMTAndroid/Assets/AskEDMT3.sql
+sqlite3 "$db" < MelraVia.MT.Android/Assets/AskEDMT3.sql
 
 dotnet build MelraVia.MT.slnx
 dotnet test MelraVia.MT.slnx --no-build

@@ -5,7 +5,7 @@ here="$(cd "$(dirname "$0")" && pwd)"
 [ $# -eq 1 ] || { echo "usage: bash stubs/device.sh DEVICE_FOLDER" >&2; exit 2; }
 mkdir -p "$1"
 exe="$here/Device/bin/Debug/net48/Device.exe"
-db="$here/../003_MelraViaMTAndroid/Assets/AskEDMT3.db3"
+db="$here/../MelraVia.MT.Android/Assets/AskEDMT3.db3"
 [ -e "$db" ] || sqlite3 "$db" < "${db%.db3}.sql"
 [ -e "$exe" ] || dotnet build "$here/Device/Device.csproj" >&2
 # The device's process runs in its folder, so files the app names by relative paths stay there.
