@@ -91,7 +91,7 @@ namespace MelraVia.Client.Download
                 addr = _host + "/home/Download?DeviceID=" + _deviceid + "&FileName=" + Uri.EscapeDataString(RemoteFile);
                 if (Compression == CompressionMethod.None)
                 {
-                    // Without this flag the service is melravia for compressed content.
+                    // Without this flag the service sends compressed content.
                     addr += "&Compression=False";
                 }
 
@@ -189,8 +189,8 @@ namespace MelraVia.Client.Download
 
         private void client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            double bytesIn = double.Parse(e.BytesReceived.ToString());
-            double totalBytes = double.Parse(e.TotalBytesToReceive.ToString());
+            double bytesIn = e.BytesReceived;
+            double totalBytes = e.TotalBytesToReceive;
             // For example, 512 of 2048 bytes gives 25. This value is shared by all instances
             // because Percent is static.
             ContentDeliveryClient.Percent = Convert.ToInt32((bytesIn / totalBytes) * 100);
