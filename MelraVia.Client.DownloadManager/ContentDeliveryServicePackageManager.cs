@@ -12,7 +12,7 @@ namespace MelraVia.Client.DownloadManager
         //file downloaded count
         public delegate void FileDownloadedEvent(string Filename, int Count, int CountOf);
         public FileDownloadedEvent OnFileDownloadedEvent;
-        //file to be to be downloaded count
+        //file to be downloaded count
         public delegate void FileDownloadEvent(string Filename, int Count, int CountOf);
         public FileDownloadEvent OnFileDownloadEvent;
         //client event of copying progress - called by client
@@ -280,7 +280,6 @@ namespace MelraVia.Client.DownloadManager
                     if (pf.Downloaded == true)
                     {
                         srcfile = LocalFilePath(pf.Name);
-                        destfile = pf.Target;
                         destfile = Path.Combine(Path.GetDirectoryName(pf.Target), Path.GetFileName(pf.Target));
                         destpath = Path.GetDirectoryName(destfile);
                         if (!Directory.Exists(destpath))
