@@ -381,7 +381,7 @@ namespace MelraVia.MT.BLL
             }
             else
             {
-                seal = (Item)seals[0];
+                seal = seals[0];
                 // Get last scanned item asset name
                 // (dataset should only have last item scanned in the "list")
                 Item item = items[items.Count - 1];
@@ -416,7 +416,7 @@ namespace MelraVia.MT.BLL
             }
             else
             {
-                seal = (Item)seals[0];
+                seal = seals[0];
                 Item itemList = items[0];
                 itemList.Seal1 = seal.STAG;
                 retVal = true;
@@ -646,7 +646,7 @@ namespace MelraVia.MT.BLL
 
             if (itm.AssignedToLocation.ID == 0)
             {
-                //unassigned.  rook the location and proceed.
+                //unassigned.  take the location and proceed.
                 itm.AssignedToLocation = loc;
             }
             else if (itm.AssignedToLocation.ID != loc.ID)
@@ -685,7 +685,7 @@ namespace MelraVia.MT.BLL
             for (int hx = 0; hx < items.Count; hx++)
                 loc = hx;
             
-            return (Item)items[loc];
+            return items[loc];
         }
 
         /// <summary>
@@ -697,7 +697,7 @@ namespace MelraVia.MT.BLL
             for (int hx = items.Count - 1; hx >= 0; hx--)
                 loc = hx;
 
-            return (Item)items[loc];
+            return items[loc];
         }
 
         /// <summary>
