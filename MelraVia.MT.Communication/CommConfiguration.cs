@@ -11,8 +11,8 @@ namespace MelraVia.MT.Communication
     {
         #region MemberVars
 
-        private string restTypName;
-        private string dalTypName;
+        private string restModuleName;
+        private string dalModuleName;
         private string osName;
         private string osVersion;
         private string mtdbVersion;
@@ -31,12 +31,12 @@ namespace MelraVia.MT.Communication
         /// Write-only: the value is stored but nothing reads it back, and the module used when
         /// loading is always the first one in the assembly.
         /// </summary>
-        public string RestClientModuleName {  set { restTypName = value; } }
+        public string RestClientModuleName {  set { restModuleName = value; } }
         public string RestClientClassTypName { get; set; }
         public string RestClientBaseAddress { get; set; }
 
         public string DeviceDALAssemblyName { get; set; }
-        public string DeviceDALModuleName { set { dalTypName = value; } }
+        public string DeviceDALModuleName { set { dalModuleName = value; } }
         public string DeviceDALClassTypName { get; set; }
         public string DeviceDALConnectString { get; set; }
 

@@ -505,10 +505,10 @@ namespace MelraVia.MT.Communication
             bool downloadMore = false;
             bool processingError = false;
             object obj;
-            string json = "non empty value";
+            string json = string.Empty;
             string parameters;
             int readableDownloadCount;
-            string DetailsJson = string.Empty;
+            string recordList = string.Empty;
             List<DownloadDetailTransaction> updateTxList = new List<DownloadDetailTransaction>();
 
             // Revisions below 16 return one object per request; 16 and above accept Max and return
@@ -593,7 +593,7 @@ namespace MelraVia.MT.Communication
                             {
                                 // IDs build a pipe-led list, e.g. "|12|13", sent as recordlist for
                                 // the batch delete.
-                                DetailsJson = DetailsJson + "|" + dt.ID.ToString();
+                                recordList = recordList + "|" + dt.ID.ToString();
                             }
                             else
                             {
@@ -627,9 +627,9 @@ namespace MelraVia.MT.Communication
                     }
                 }
 
-                if (parameters != string.Empty && DetailsJson.Length > 0)
+                if (parameters != string.Empty && recordList.Length > 0)
                 {
-                    json = RestClient.DeleteEntity("DownloadDetail", "0", "recordlist=" + DetailsJson);
+                    json = RestClient.DeleteEntity("DownloadDetail", "0", "recordlist=" + recordList);
                 }
 
                 // Asks for another round only while the server still has updates and nothing
