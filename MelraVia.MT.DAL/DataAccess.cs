@@ -128,8 +128,8 @@ namespace MelraVia.MT.DAL
         /// <param name="group">The group.</param>
         public void CacheLocationsByGroup(LocationGroup group, string FilterByName, int MaxRows, bool RefreshList)
         {
-            // The data store is only melravia again when the group changes or a refresh is
-            // melravia for; the same group with RefreshList false keeps the current list, even if
+            // The data store is only read again when the group changes or a refresh is
+            // requested; the same group with RefreshList false keeps the current list, even if
             // FilterByName or MaxRows differ.
             if ((lastLocationGroupID != group.ID) || (RefreshList))
             {
@@ -230,7 +230,7 @@ namespace MelraVia.MT.DAL
                 cachedItem = dal.LookupLocation(key);
                 if (cachedItem != null)
                 {
-                    // has step I update the group so it points to the list items.
+                    // update the group so it points to the list items.
                     if (locationGroups.Exists(x => x.ID == cachedItem.Group.ID))
                         cachedItem.Group = locationGroups.Find(x => x.ID == cachedItem.Group.ID);
 
@@ -254,7 +254,7 @@ namespace MelraVia.MT.DAL
             if (itm.Loaded == true)
                 return;
 
-            // has step I update the type,
+            // update the type so it points to the list items.
 
             if (itm.Type.ID > 0)
                 itm.Type = itemTypes.Find(x => x.ID == itm.Type.ID);
