@@ -293,7 +293,7 @@ namespace MelraVia.MT
             da.SetupData();
             Comm.InitiateCommController(CommController.InitiateSections.RESTLayerSection);
 
-            // Use ElecionID from the configuration record. 
+            // Use ElectionID from the configuration record. 
             // If the element does not exist, use the first one in the list.
             // However if there are no elections, then set CurrentElection with a dummy election.
             if (da.DeviceConfigurationRecord.DefaultElectionID > 0 &&
@@ -467,7 +467,7 @@ namespace MelraVia.MT
 
         public bool HasGuiMessages
         {
-            get { return uiMessages.Count > 0 ? true : false; }
+            get { return uiMessages.Count > 0; }
         }
 
         /// <summary>
@@ -497,7 +497,7 @@ namespace MelraVia.MT
         public LogMessageHandler dalLogger;
 
         private static object syncLock = new object();
-        private static object inactivtyLock = new object();
+        private static object inactivityLock = new object();
         private static object callbackStatusEventLock = new object();
         private static object callbackRegistrationEventLock = new object();
         private static object callbackProgressEventLock = new object();
@@ -525,7 +525,7 @@ namespace MelraVia.MT
         /// <summary>
         /// Default order when the server sends a priority code other than 1.
         /// </summary>
-        private PriorityOption deviceCommPriorty = PriorityOption.DownloadFirst; 
+        private PriorityOption deviceCommPriority = PriorityOption.DownloadFirst; 
 
         private void scanner_OnShoppingBagAddEvent(Item addedItem)
         {
@@ -653,7 +653,7 @@ namespace MelraVia.MT
             engine.deviceRegistered = success;
 
             engine.deviceLocked = DeviceStatus.Lockout;
-            engine.deviceCommPriorty = ResolvePriorityOption(DeviceStatus.PriorityCode);
+            engine.deviceCommPriority = ResolvePriorityOption(DeviceStatus.PriorityCode);
             engine.Comm.CFG.MaxDownloadCount = DeviceStatus.MaxDownloadCount;
             if (engine.Comm.CFG.GatewayVersion == null && DeviceStatus.GatewayVersion != null)
             {
@@ -750,7 +750,7 @@ namespace MelraVia.MT
 
             if (engine.ShuttingDown == false)
             {
-                bool stillActive = engine.IncrementInactivtyCounter();
+                bool stillActive = engine.IncrementInactivityCounter();
                 if (stillActive == false)
                 {
                     engine.OnInactivityEvent();
@@ -849,8 +849,8 @@ namespace MelraVia.MT
             bool ServerUpdatesExists = false;
             // Default 20 s between cycles; it drops to 1 s while downloads or uploads are still
             // pending.
-            int onlineTimer = 20000;
-            int offlineTimer = 20000;
+            int dueTime = 20000;
+            int period = 20000;
             int QueuedCount = 0;
 
             // Stops the timer while this pass runs; the finally block re-arms it or disposes it.
@@ -904,7 +904,7 @@ namespace MelraVia.MT
                     /// 
                     /// If uploads have priority and transactions are queued, upload them before receiving updates
                     /// 
-                    if (engine.deviceCommPriorty == PriorityOption.UploadFirst && QueuedCount > 0)
+                    if (engine.deviceCommPriority == PriorityOption.UploadFirst && QueuedCount > 0)
                     {
                         continueLoop = MaterialTrackerEngine.UploadTransactions(false, ref QueuedCount);
                     }
@@ -926,7 +926,7 @@ namespace MelraVia.MT
                                 /// if PriorityOption.Upload and we're transactionQueueDirty, then break out so we can upload
                                 /// otherwise we will indefinitely download till it closes up
                                 /// 
-                                if (engine.transactionQueueDirty && engine.deviceCommPriorty == PriorityOption.UploadFirst)
+                                if (engine.transactionQueueDirty && engine.deviceCommPriority == PriorityOption.UploadFirst)
                                     break;
                             }
                         }
@@ -957,8 +957,8 @@ namespace MelraVia.MT
                     // result as &&.
                     if (((ServerUpdatesExists || engine.transactionQueueDirty) & continueLoop))
                     {
-                        onlineTimer = 1000;
-                        offlineTimer = 1000;
+                        dueTime = 1000;
+                        period = 1000;
                     }
                 }
 
@@ -980,7 +980,7 @@ namespace MelraVia.MT
                     // skip it.
                     if (engine.ShuttingDown == false)
                     {
-                        thrdCommTimer.Change(onlineTimer, offlineTimer);
+                        thrdCommTimer.Change(dueTime, period);
                     }
                     else
                     {
@@ -1006,10 +1006,10 @@ namespace MelraVia.MT
         /// Status handle when user is present at the device
         /// </summary>
         /// <returns></returns>
-        private bool IncrementInactivtyCounter()
+        private bool IncrementInactivityCounter()
         {
             bool rv = true;
-            lock (inactivtyLock)
+            lock (inactivityLock)
             {
                 // Returns false on the 51st tick after the last reset and starts counting again
                 // from 0.
@@ -1032,7 +1032,7 @@ namespace MelraVia.MT
         /// </summary>
         public void ResetInactivityCounter()
         {
-            lock (inactivtyLock)
+            lock (inactivityLock)
             {
                 inactivityCounter = 0;
             }
