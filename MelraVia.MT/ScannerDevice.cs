@@ -365,7 +365,6 @@ namespace MelraVia.MT
                 item = xItem.itemReference;
                 if (!item.IsSeal)
                 {
-                    xItem.itemReference = null;
                     xItem.itemReference = Parent.LocateItem(item.ID);
                     if (xItem.Scanned)
                     {
@@ -383,8 +382,6 @@ namespace MelraVia.MT
         /// </summary>
         private void AddChildItemsNotInListHavingDifferentLocation(MelraVia.MT.Entity.Item parentItem, List<Item> items)
         {
-            MelraVia.MT.Entity.Item newItem;
-
             List<MelraVia.MT.Entity.Item> children = new List<Item>();
             Parent.Comm.DeviceAccessLayer.GetItemChildrenHavingDifferentLocation(parentItem, children);
 
@@ -394,10 +391,9 @@ namespace MelraVia.MT
                 // added only once. New children take the parent's location and scan time.
                 if (!items.Exists(i => i.ID == item.ID))
                 {
-                    newItem = item;
-                    newItem.CurrentLocation = parentItem.CurrentLocation;
-                    newItem.LastScan = parentItem.LastScan;
-                    items.Add(newItem);
+                    item.CurrentLocation = parentItem.CurrentLocation;
+                    item.LastScan = parentItem.LastScan;
+                    items.Add(item);
                 }
             }
 
@@ -411,8 +407,6 @@ namespace MelraVia.MT
         /// </summary>
         private void AddChildItemsNotInList(MelraVia.MT.Entity.Item parentItem, List<Item> items)
         {
-            MelraVia.MT.Entity.Item newItem;
-
             List<MelraVia.MT.Entity.Item> children = new List<Item>();
             Parent.Comm.DeviceAccessLayer.GetItemChildren(parentItem, children);
 
@@ -422,9 +416,8 @@ namespace MelraVia.MT
                 // changed, and only the parent's scan time is copied.
                 if (!items.Exists(i => i.ID == item.ID))
                 {
-                    newItem = item;
-                    newItem.LastScan = parentItem.LastScan;
-                    items.Add(newItem);
+                    item.LastScan = parentItem.LastScan;
+                    items.Add(item);
                 }
             }
 
