@@ -3,7 +3,7 @@ using System;
 namespace MelraVia.MT.Entity
 {
     /// <summary>
-    /// this class is designed in this way to make it easy to use it in a binding scenario on nwpf
+    /// this class is designed in this way to make it easy to use it in a binding scenario on WPF
     /// </summary>
     public class ItemAttribute
     {
