@@ -173,9 +173,7 @@ namespace MelraVia.MT.Mobile.Web
         /// </summary>
         public bool QueryServerDownloadFile(string FileURL, string DownloadTo)
         {
-            string HmtoProcures = null;
             HttpWebRequest request = null;
-            string sDestFile = null;
             int iSize = 256;
             byte[] buffer = new byte[257];
             int bytesRead;
@@ -184,16 +182,14 @@ namespace MelraVia.MT.Mobile.Web
 
             // The certificate check uses the base address, not FileURL.
             this.CheckCertificate(this.m_BaseAddress);
-            HmtoProcures = FileURL;
-            sDestFile = DownloadTo;
 
             // FileMode.Create overwrites an existing file at DownloadTo.
-            using (FileStream raidFile = new FileStream(sDestFile, FileMode.Create))
+            using (FileStream destFile = new FileStream(DownloadTo, FileMode.Create))
             {
 
-                request = (HttpWebRequest)WebRequest.Create(HmtoProcures);
-                HttpWebResponse respuesta = (HttpWebResponse)request.GetResponse();
-                Stream reader = respuesta.GetResponseStream();
+                request = (HttpWebRequest)WebRequest.Create(FileURL);
+                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+                Stream reader = response.GetResponseStream();
                 totalBytes = 0;
                 iSize = 256;
 
@@ -202,29 +198,29 @@ namespace MelraVia.MT.Mobile.Web
                 // The read size is cut using ContentLength. With 1000 bytes, after 768 bytes 768 +
                 // 256 > 1000, so the next read asks for 232. A length of -1 (not sent) reads to the
                 // end of the stream.
-                int imgSize = (int)respuesta.ContentLength;
+                int contentLength = (int)response.ContentLength;
 
                 while (bytesRead > 0)
                 {
-                    raidFile.Write(buffer, 0, bytesRead);
+                    destFile.Write(buffer, 0, bytesRead);
                     totalBytes += bytesRead;
 
-                    if (imgSize >= 0 && totalBytes + iSize > imgSize)
+                    if (contentLength >= 0 && totalBytes + iSize > contentLength)
                     {
-                        iSize = (imgSize - totalBytes);
+                        iSize = (contentLength - totalBytes);
                     }
 
                     bytesRead = reader.Read(buffer, 0, iSize);
                 }
                 // The file must be closed before Decompress opens it again.
-                raidFile.Close();
-                FileInfo fileToDecompress = new FileInfo(sDestFile);
+                destFile.Close();
+                FileInfo fileToDecompress = new FileInfo(DownloadTo);
                 Decompress(fileToDecompress);
                 blnResponse = true;
                 reader.Dispose();
                 reader = null;
-                respuesta.Close();
-                respuesta = null;
+                response.Close();
+                response = null;
                 request = null;
             }
 
