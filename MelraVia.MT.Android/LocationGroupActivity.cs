@@ -32,7 +32,7 @@ namespace MelraVia.MT.Android
             {
                 // SelectFor arrives as an int extra and is cast back; a missing extra becomes the
                 // enum member with value 0.
-                selectFor = (LocationActivity.SelectFor)this.Intent.GetIntExtra("SelectFor", 0);
+                selectFor = (LocationActivity.SelectFor)this.Intent.GetIntExtra(Constants.INTENT_EXTRA_SELECT_FOR_NAME, 0);
 
                 SetContentView(Resource.Layout.LocationGroup);
                 SetFormTitle();
@@ -71,7 +71,7 @@ namespace MelraVia.MT.Android
                 var intent = new Intent(this, typeof(LocationActivity));
                 // SelectFor is passed on unchanged so the location screen knows what the choice is
                 // for.
-                intent.PutExtra("SelectFor", (int)selectFor);
+                intent.PutExtra(Constants.INTENT_EXTRA_SELECT_FOR_NAME, (int)selectFor);
                 this.StartActivity(intent);
             }
             catch (System.Exception exception)
@@ -108,7 +108,7 @@ namespace MelraVia.MT.Android
             try
             {
                 // A missing ActionName extra falls back to the fixed prompt text.
-                SetFormTitle(this.Intent.GetStringExtra("ActionName") ?? "SCAN LOCATION BARCODE OR SELECT BELOW");
+                SetFormTitle(this.Intent.GetStringExtra(Constants.INTENT_EXTRA_ACTION_NAME) ?? Constants.DEFAULT_LOCATION_GROUP_TITLE);
             }
             catch (System.Exception exception)
             {

@@ -76,7 +76,7 @@ namespace MelraVia.MT.Android
                 }
                 else
                 {
-                    lookupMessage.Text = "Barcode not found";
+                    lookupMessage.Text = Constants.FEEDBACK_BARCODE_NOT_FOUND;
                     PlayNotFound();
                 }
             }
@@ -141,7 +141,7 @@ namespace MelraVia.MT.Android
             try
             {
                 // A missing ActionName extra shows the title "Action".
-                SetFormTitle(this.Intent.GetStringExtra("ActionName") ?? "Action");
+                SetFormTitle(this.Intent.GetStringExtra(Constants.INTENT_EXTRA_ACTION_NAME) ?? Constants.DEFAULT_ACTION_TITLE);
             }
             catch (System.Exception exception)
             {

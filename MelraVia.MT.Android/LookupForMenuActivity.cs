@@ -29,7 +29,7 @@ namespace MelraVia.MT.Android
             Log.Debug("LookupForMenuActivity.LookupButton_ClickHandler", "Starting");
             try
             {
-                bool isItemAdded = false;
+                bool isItemFound = false;
 				string barcode = FindViewById<EditText>(Resource.Id.txtBarcode).Text;
 				if (!String.IsNullOrEmpty(barcode))
 				{
@@ -40,21 +40,21 @@ namespace MelraVia.MT.Android
 					TextView lookupMessage = FindViewById<TextView>(Resource.Id.lblMessage);
 					if (item != null)
 					{
-                        isItemAdded = true;
+                        isItemFound = true;
 						MelraviaApp.Instance.CurrentAsset = item;
 						StartActivity(typeof(AssetDetailActivity));
 					}
 					else
 					{
-						isItemAdded = false;
+						isItemFound = false;
 						lookupMessage.Visibility = global::Android.Views.ViewStates.Visible;
-						lookupMessage.Text = "Barcode not found";
+						lookupMessage.Text = Constants.FEEDBACK_BARCODE_NOT_FOUND;
 					}
 				}
 
-				// An empty barcode leaves isItemAdded false, so it plays the not-found sound with
+				// An empty barcode leaves isItemFound false, so it plays the not-found sound with
 				// no message shown.
-				if (isItemAdded)
+				if (isItemFound)
 				{
                     PlayFound();
 				}

@@ -203,7 +203,7 @@ namespace MelraVia.MT.Android
                         if (navigo == MaterialTrackerEngine.NavigateOption.ToLookupScreen)
                         {
                             Intent lookupIntent = new Intent(this, typeof(LookupForMenuActivity));
-                            lookupIntent.PutExtra("ActionName", action.Name);
+                            lookupIntent.PutExtra(Constants.INTENT_EXTRA_ACTION_NAME, action.Name);
                             this.StartActivity(lookupIntent);
                             return;
                         }
@@ -211,7 +211,7 @@ namespace MelraVia.MT.Android
                         try
                         {
                             Intent actionIntent = new Intent(this, typeof(ActionActivity));
-                            actionIntent.PutExtra("ActionName", action.Name);
+                            actionIntent.PutExtra(Constants.INTENT_EXTRA_ACTION_NAME, action.Name);
                             this.StartActivity(actionIntent);
                         }
                         catch (Exception ex)
