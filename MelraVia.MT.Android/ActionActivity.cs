@@ -124,8 +124,8 @@ namespace MelraVia.MT.Android
         private void LocationButton_ClickHandler(object sender, EventArgs e)
         {
             Intent i = new Intent(this, typeof(LocationGroupActivity));
-            // SelectFor 1 tells the location picker that the choice is for this action's cart.
-            i.PutExtra("SelectFor", 1);
+            // SelectFor.ShoppingBag tells the location picker that the choice is for this action's cart.
+            i.PutExtra(Constants.INTENT_EXTRA_SELECT_FOR_NAME, (int)LocationActivity.SelectFor.ShoppingBag);
             StartActivity(i);
         }
 
@@ -150,15 +150,14 @@ namespace MelraVia.MT.Android
 
                 // The torch button lives in the custom overlay and is wired up again on every
                 // scan, because the overlay view is inflated fresh each time.
-                torchButton.Click += (by, i) =>
+                torchButton.Click += (button, args) =>
                 {
                     scanner.ToggleTorch();
                 };
 
                 // Scan returns null when the user cancels. HandleScanResultZxing treats null or
                 // empty text as a cancel.
-                ZXing.Result s = await scanner.Scan(scanneroptions);
-                HandleScanResultZxing(s);
+                HandleScanResultZxing(await scanner.Scan(scanneroptions));
             }
             catch (Exception ex)
             {
@@ -464,7 +463,7 @@ namespace MelraVia.MT.Android
             try
             {
                 // Falls back to "Action" when the current action has no name.
-                SetFormTitle(MTApp.Engine.CurrentAction.Name ?? "Action");
+                SetFormTitle(MTApp.Engine.CurrentAction.Name ?? Constants.DEFAULT_ACTION_TITLE);
 
                 Analytics.TrackEvent("Current Action: (" + MelraviaApp.AndroidOSBuildSerial() + ")" + MTApp.Engine.CurrentAction.Name);
             }
@@ -497,7 +496,7 @@ namespace MelraVia.MT.Android
             int countStyle = 0;
             int iSize = 360;
             int padding = 10;
-            var orientation = ((IWindowManager)this.WindowManager).DefaultDisplay.Rotation;
+            var orientation = this.WindowManager.DefaultDisplay.Rotation;
 
             if (orientation == SurfaceOrientation.Rotation0 || orientation == SurfaceOrientation.Rotation180)
             {
@@ -565,8 +564,7 @@ namespace MelraVia.MT.Android
             }
             catch(Exception ex)
             {
-                string sError = ex.ToString();
-                Log.Error("ActionActivity.UpdateInstructions", sError);
+                Log.Error("ActionActivity.UpdateInstructions", ex.ToString());
                 Crashes.TrackError(ex);
                 throw;
             }

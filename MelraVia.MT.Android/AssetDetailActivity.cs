@@ -185,10 +185,10 @@ namespace MelraVia.MT.Android
                         if (electionID > 0 && electionID != MTApp.Engine.CurrentElection.ID)
                         {
                             TextView electionLabel = FindViewById<TextView>(Resource.Id.txtADDataElection);
-                            Entity.Election een = MTApp.Engine.Elections.Find(el => el.ID == electionID);
-                            if (een != null)
+                            Entity.Election election = MTApp.Engine.Elections.Find(el => el.ID == electionID);
+                            if (election != null)
                             {
-                                electionLabel.Text = een.Name;
+                                electionLabel.Text = election.Name;
                             }
                             else
                             {
@@ -228,9 +228,7 @@ namespace MelraVia.MT.Android
                         // fresh. Each scan opens a new detail screen for that item.
                         MTApp.Engine.ClearCache();
 
-                        Item asset = MTApp.Engine.LocateItem(data);
-
-                        MelraviaApp.Instance.CurrentAsset = asset;
+                        MelraviaApp.Instance.CurrentAsset = MTApp.Engine.LocateItem(data);
 
                         StartActivity(typeof(AssetDetailActivity));
                     }

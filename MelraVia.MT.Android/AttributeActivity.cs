@@ -83,21 +83,21 @@ namespace MelraVia.MT.Android
         private bool EntryValidated()
         {
             bool blnReturn = false;
-            ViewStates view;
+            ViewStates visibility;
 
-            EditText txtSeal = FindViewById<EditText>(Resource.Id.txtAtt1Value);
+            EditText txtAtt1Value = FindViewById<EditText>(Resource.Id.txtAtt1Value);
 
-            if (string.IsNullOrEmpty(txtSeal.Text))
+            if (string.IsNullOrEmpty(txtAtt1Value.Text))
             {
-                view = ViewStates.Visible;
+                visibility = ViewStates.Visible;
             }
             else
             {
-                view = ViewStates.Gone;
+                visibility = ViewStates.Gone;
                 blnReturn = true;
             }
 
-            FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage).Visibility = view;
+            FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage).Visibility = visibility;
 
             return blnReturn;
         }
@@ -115,8 +115,8 @@ namespace MelraVia.MT.Android
                 attributeButton.Click -= AttributeContinueButton_ClickHandler;
                 attributeButton.Click += AttributeContinueButton_ClickHandler;
 
-                TextView seal1Validation = FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage);
-                seal1Validation.Visibility = ViewStates.Gone;
+                TextView validationMessage = FindViewById<TextView>(Resource.Id.lblregChangeAssetMessage);
+                validationMessage.Visibility = ViewStates.Gone;
             }
             catch (Exception ex)
             {

@@ -99,7 +99,7 @@ namespace MelraVia.MT.Android
         /// </summary>
         void PopulateElections()
         {
-            Log.Debug("LocationGroupActivity.PopulateElections", "Starting");
+            Log.Debug("ElectionActivity.PopulateElections", "Starting");
 			try
 			{
 				electionsList = FindViewById<ListView>(Resource.Id.electionList);
@@ -108,11 +108,11 @@ namespace MelraVia.MT.Android
 			}
 			catch (Exception ex)
 			{
-				Log.Error("LocationGroupActivity.PopulateElections", ex.ToString());
+				Log.Error("ElectionActivity.PopulateElections", ex.ToString());
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
                 throw;
 			}
-            Log.Debug("LocationGroupActivity.PopulateElections", "Exiting");
+            Log.Debug("ElectionActivity.PopulateElections", "Exiting");
         }
 	}
 }

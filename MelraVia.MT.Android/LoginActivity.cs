@@ -111,7 +111,7 @@ namespace MelraVia.MT.Android
 				string user = FindViewById<EditText>(Resource.Id.userText).Text;
 				string pwd = FindViewById<EditText>(Resource.Id.passwordText).Text;
 				string serial = MelraviaApp.AndroidOSBuildSerial();
-                // Both fields must be non-empty before the engine is melravia to log in.
+                // Both fields must be non-empty before the engine tries to log in.
                 if (user.Length == 0 || pwd.Length == 0)
 				{
 					ToastBox("Please enter both username and password.");

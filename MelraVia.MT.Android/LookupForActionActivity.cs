@@ -30,8 +30,7 @@ namespace MelraVia.MT.Android
             Log.Debug("LookupForActionActivity.LookupButton_ClickHandler", "Starting");
             try
             {
-                EditText barcodeControl = FindViewById<EditText>(Resource.Id.txtBarcode);
-                string barcode = barcodeControl.Text;
+                string barcode = FindViewById<EditText>(Resource.Id.txtBarcode).Text;
                 TextView lookupMessage = FindViewById<TextView>(Resource.Id.lblMessage);
                 lookupMessage.Visibility = global::Android.Views.ViewStates.Visible;
                 //puts asset found into shopping bag (or repeated assets count)
@@ -57,14 +56,14 @@ namespace MelraVia.MT.Android
                     {
                         if (MTApp.Engine.ShoppingBag.AddSeal(barcode, true))
                         {
-                            ToastBox("SEAL", 160);
+                            ToastBox("SEAL", TOAST_BOX_OFFSET);
                             lookupMessage.Text = string.Empty;
                             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Add Seal: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + barcode);
                         }
                     });
                     alert.SetButton2("NO", (s, ev) =>
                     {
-                        lookupMessage.Text = "Barcode not found";
+                        lookupMessage.Text = Constants.FEEDBACK_BARCODE_NOT_FOUND;
                         Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Asset not found: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + barcode);
                         PlayNotFound();
                     });

@@ -82,7 +82,7 @@ namespace MelraVia.MT.Android
                 cartList = FindViewById<ListView>(Resource.Id.lstScannedAssets);
                 // Cart entries are shown as their scanned assets, oldest scan first; an entry with
                 // a null ScannedItem would throw here.
-                List<Item> scannedAssets = MTApp.Engine.ShoppingBag.Items.Select(x => x.ScannedItem).OrderBy(firstBy => firstBy.LastScan).ToList();
+                List<Item> scannedAssets = MTApp.Engine.ShoppingBag.Items.Select(x => x.ScannedItem).OrderBy(item => item.LastScan).ToList();
                 // The adapter gets a copied list, so later cart changes do not show until the list
                 // is built again.
                 cartList.Adapter = new ShoppingCartAdapter(this, scannedAssets);
