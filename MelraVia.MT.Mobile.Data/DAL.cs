@@ -24,7 +24,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
                 int ID = GetNextID();
                 SqliteCommand cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "INSERT INTO tblTxQueue (iTxID, iActionID, iUserID, dtCreatedOn, nData) VALUES (?, ?, ?, ?, ?)";
@@ -159,7 +159,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
 
                 SqliteCommand cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "DELETE FROM tblTxQueue WHERE iTxID = " + txID.ToString();
@@ -193,14 +193,14 @@ namespace MelraVia.MT.Mobile.Data
                 {
                     int iActionID = Convert.ToInt32(rdr["iActionID"]);
                     int iFlagID = Convert.ToInt32(rdr["iFlagID"]);
-                    string iFlag = Convert.ToString(rdr["nName"]);
+                    string flagName = Convert.ToString(rdr["nName"]);
 
-                    ActionFlag atomicFlag = new ActionFlag();
+                    ActionFlag flag = new ActionFlag();
 
-                    atomicFlag.ID = iFlagID;
-                    atomicFlag.Name = iFlag;
+                    flag.ID = iFlagID;
+                    flag.Name = flagName;
 
-                    ActionInstance.Flags.Add(atomicFlag);
+                    ActionInstance.Flags.Add(flag);
                 }
                 rdr.Close();
 
@@ -214,7 +214,7 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Populates a List of Action objects with Status and Location objects corresponding with the ID rrferences from the tblActionStatusLocation
+        /// Populates a List of Action objects with Status and Location objects corresponding with the ID references from the tblActionStatusLocation
         /// </summary>
         /// <param name="ActionList">The list of actions to be populated with status and location objects</param>
         /// <param name="StatusList">The list of status to populate the action list with</param>
@@ -307,7 +307,7 @@ namespace MelraVia.MT.Mobile.Data
         /// <summary>
         /// Get the current election set in the TXT file on external storage of the device
         /// </summary>
-        /// <returns>An Integer for the se currently selected Election ID</returns>
+        /// <returns>An Integer for the currently selected Election ID</returns>
         public int GetCurrentElection()
         {
             int result = 0;
@@ -326,8 +326,7 @@ namespace MelraVia.MT.Mobile.Data
                     {
                         using (var sr = new StreamReader(path))
                         {
-                            string savedelection = null;
-                            savedelection = sr.ReadToEnd();
+                            string savedelection = sr.ReadToEnd();
 
                             MelraVia.MT.Entity.Election curElection = eList.Find(
                                 delegate (MelraVia.MT.Entity.Election el) { return el.Name == savedelection; });
@@ -355,7 +354,7 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// gets the location groups for the curren election
+        /// gets the location groups for the current election
         /// </summary>
         /// <param name="LocationList">list of locations in the group</param>
         /// <param name="LocationGroupFilter">set to limit the display of the Group</param>
@@ -372,9 +371,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                rdr = null;
-
-                VerfiyConnection();
+                VerifyConnection();
 
                 if (LocationGroupFilter != null)
                 {
@@ -590,7 +587,7 @@ namespace MelraVia.MT.Mobile.Data
         {
             int ItemID = 0;
             int CurrentItemID = ParentItem.ID;
-            int CurrentElectionID = ParentItem.CurrentLocation.ID;
+            int CurrentLocationID = ParentItem.CurrentLocation.ID;
 
             string sql = "select iItemID from tblItems where iParentItemID = ? ";
 
@@ -599,7 +596,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
                 using (SqliteCommand cmd = m_DeviceDBConnection.CreateCommand())
                 {
                     cmd.CommandText = sql;
@@ -660,7 +657,7 @@ namespace MelraVia.MT.Mobile.Data
 
             int ItemID = 0;
             int CurrentItemID = ParentItem.ID;
-            int CurrentElectionID = ParentItem.CurrentLocation.ID;
+            int CurrentLocationID = ParentItem.CurrentLocation.ID;
 
             string where = "iParentItemID = ? AND iPysicalLocationID <> ?";
             SqliteCommand cmd = null;
@@ -670,11 +667,11 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
                 cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "select iItemID from tblItems where " + where;
                 cmd.Parameters.Add(new SqliteParameter("@p1", CurrentItemID));
-                cmd.Parameters.Add(new SqliteParameter("@p2", CurrentElectionID));
+                cmd.Parameters.Add(new SqliteParameter("@p2", CurrentLocationID));
                 cmd.Prepare();
                 cmd.ExecuteNonQuery();
 
@@ -684,7 +681,7 @@ namespace MelraVia.MT.Mobile.Data
                 while (!done)
                 {
                     cmd.Parameters[0].Value = CurrentItemID;
-                    cmd.Parameters[1].Value = CurrentElectionID;
+                    cmd.Parameters[1].Value = CurrentLocationID;
 
                     rdr = cmd.ExecuteReader();
 
@@ -889,7 +886,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
 
                 if (LocationGroupFilter != null)
                 {
@@ -1175,7 +1172,7 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Save a download transaction, this can be done in prarallel or serial, the application maintains order by using the transactions which have
+        /// Save a download transaction, this can be done in parallel or serial, the application maintains order by using the transactions which have
         /// order defined.  This is maintained by the server.
         /// </summary>
         /// <param name="txWrapper">The transaction details to be processed</param>
@@ -1234,9 +1231,9 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Finds and populdates an item instance from the device database
+        /// Finds and populates an item instance from the device database
         /// </summary>
-        /// <param name="LookupKey">Dimension of seach, either ID or STag</param>
+        /// <param name="LookupKey">Dimension of search, either ID or STag</param>
         /// <returns>Item instance with the selected item</returns>
         public Item LookupItem(object LookupKey, int ElectionID)
         {
@@ -1290,26 +1287,26 @@ namespace MelraVia.MT.Mobile.Data
                     //If Bad Date, me dinky little hack
                     try
                     {
-                        if ((object)rdr["dLastScan"] != DBNull.Value)
+                        if (rdr["dLastScan"] != DBNull.Value)
                         { 
                             result.LastScan = Convert.ToDateTime(rdr["dLastScan"]);
                         }
                      }
                         catch
                         {
-                        result.LastScan = Convert.ToDateTime(DateTime.Today);
+                        result.LastScan = DateTime.Today;
                     }
 
                     try
                     {
-                        if ((object)rdr["dVerifyDate"] != DBNull.Value)
+                        if (rdr["dVerifyDate"] != DBNull.Value)
                         {
                             result.VerifyDate = Convert.ToDateTime(rdr["dVerifyDate"]);
                         }
                     }
                     catch
                     {
-                        result.VerifyDate = Convert.ToDateTime(DateTime.Today);
+                        result.VerifyDate = DateTime.Today;
                     }
 
 
@@ -1328,9 +1325,9 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Finds and populdates an location instance from the device database
+        /// Finds and populates an location instance from the device database
         /// </summary>
-        /// <param name="LookupKey">Dimension of seach, either ID or STAG</param>
+        /// <param name="LookupKey">Dimension of search, either ID or STAG</param>
         /// <returns>Location instance with the selected item</returns>
         public Location LookupLocation(object LookupKey)
         {
@@ -1340,7 +1337,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
 
                 SqliteDataReader rdr;
 
@@ -1358,14 +1355,14 @@ namespace MelraVia.MT.Mobile.Data
 
                 while (rdr.Read())
                 {
-                    int tmpid = Convert.ToInt32(rdr["iLocationGroupID"]);
+                    int locationGroupID = Convert.ToInt32(rdr["iLocationGroupID"]);
 
                     result = Location.CreateInstance(Convert.ToInt32(rdr["iLocationID"]));
 
                     result.Name = Convert.ToString(rdr["nName"]);
                     result.Details = Convert.ToString(rdr["nDetails"]);
                     result.LocationType = (LocationTypes)Convert.ToInt32(rdr["iLocationTypeID"]);
-                    result.Group = LocationGroup.CreateInstance(tmpid);
+                    result.Group = LocationGroup.CreateInstance(locationGroupID);
                     result.STAG = Convert.ToString(rdr["nTag"]);
 
                 }
@@ -1395,7 +1392,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
 
                 SqliteCommand cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.CommandText = "UPDATE tblConfig SET iDeviceID=" + LocalDeviceID.ToString();
@@ -1434,7 +1431,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
                 dbTransaction = m_DeviceDBConnection.BeginTransaction();
                 cmd = m_DeviceDBConnection.CreateCommand();
                 cmd.Transaction = dbTransaction;
@@ -1612,7 +1609,7 @@ namespace MelraVia.MT.Mobile.Data
         #region "Private methods"
 
         /// <summary>
-        /// Gets data reader for SQL passe din
+        /// Gets data reader for SQL passed in
         /// </summary>
         /// <param name="sql"></param>
         /// <returns></returns>
@@ -1620,7 +1617,7 @@ namespace MelraVia.MT.Mobile.Data
         {
             SqliteDataReader reader = null;
 
-            VerfiyConnection();
+            VerifyConnection();
 
             using (SqliteCommand cmd = m_DeviceDBConnection.CreateCommand())
             {
@@ -1682,7 +1679,7 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Verify that the datbase has the correct schema current at any time.
+        /// Verify that the database has the correct schema current at any time.
         /// </summary>
         void CheckDatabase()
         {
@@ -1739,9 +1736,9 @@ namespace MelraVia.MT.Mobile.Data
         }
 
         /// <summary>
-        /// Verfies the Device DB connection and reconnects if not OK.
+        /// Verifies the Device DB connection and reconnects if not OK.
         /// </summary>
-        void VerfiyConnection()
+        void VerifyConnection()
         {
             if (m_DeviceDBConnection == null)
             {
@@ -1826,13 +1823,13 @@ namespace MelraVia.MT.Mobile.Data
 		}
 
         /// <summary>
-        /// Encapuslate connecting and preparing the SqliteCommand
+        /// Encapsulate connecting and preparing the SqliteCommand
         /// </summary>
         /// <param name="cmd"></param>
         /// <param name="sql"></param>
         void CreateCommand(ref SqliteCommand cmd, string sql)
         {
-			VerfiyConnection();
+			VerifyConnection();
 			cmd = m_DeviceDBConnection.CreateCommand();
            	cmd.CommandText = sql;
 		}
@@ -1926,7 +1923,7 @@ namespace MelraVia.MT.Mobile.Data
 
             try
             {
-                VerfiyConnection();
+                VerifyConnection();
 
                 SqliteCommand sqlcmd = m_DeviceDBConnection.CreateCommand();
 
