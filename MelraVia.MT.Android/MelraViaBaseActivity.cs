@@ -490,8 +490,7 @@ namespace MelraVia.MT.Android
 		{
 			// Despite the name, this divides by the density and so turns pixels into dp: 300 px at
 			// density 2.0 gives 150, with the fraction cut off.
-			var dp = (int)((pixelValue) / Resources.DisplayMetrics.Density);
-			return dp;
+			return (int)((pixelValue) / Resources.DisplayMetrics.Density);
 		}
     }
 }

@@ -123,19 +123,19 @@ namespace MelraVia.MT.Android
 		/// <returns></returns>
 		public static string MenuText(int MenuID)
 		{
-			if (MenuID == 1)
+			if (MenuID == Constants.MNU_VOTER_SEARCH)
 			{
 				return "Voter Search";
 			}
-			else if (MenuID == 2)
+			else if (MenuID == Constants.MNU_ADDRESS_SEARCH)
 			{
 				return "Address Search";
 			}
-			else if (MenuID == 98)
+			else if (MenuID == Constants.MNU_ABOUT)
 			{
 				return "About";
 			}
-			else if (MenuID == 99)
+			else if (MenuID == Constants.MNU_EXIT)
 			{
 				return "Exit";
 			}
@@ -151,7 +151,7 @@ namespace MelraVia.MT.Android
 
 			// Item 98 shows the version. Every other item goes to the exit confirmation, and
 			// nothing happens when there is no current activity.
-			if ( item.ItemId == 98 )
+			if ( item.ItemId == Constants.MNU_ABOUT )
 			{
 				Message = "MelraVia Materials Tracker - Version: " + MelraviaApp.VersionName;
 				Toast t = Toast.MakeText(context, Message, ToastLength.Long);
@@ -246,10 +246,7 @@ namespace MelraVia.MT.Android
 
 				try
 				{
-					Version ver;
-
-					ver = Assembly.GetExecutingAssembly().GetName().Version;
-					MTApp.Engine.MTVersion = ver.ToString(4);
+					MTApp.Engine.MTVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(4);
 				}
 				catch (Exception exp)
 				{
@@ -343,8 +340,7 @@ namespace MelraVia.MT.Android
                     }
 					catch (Exception exp)
 					{
-						string ExceptionMessage = exp.ToString();
-						Log.Error("MelraviaApp.InitApplication", ExceptionMessage);
+						Log.Error("MelraviaApp.InitApplication", exp.ToString());
 					}
 
 					// Each comm section has its own try, so a failure sending cached messages does
@@ -355,8 +351,7 @@ namespace MelraVia.MT.Android
 					}
 					catch (Exception exp)
 					{
-						string ExceptionMessage = exp.ToString();
-						Log.Error("MelraviaApp.InitApplication", ExceptionMessage);
+						Log.Error("MelraviaApp.InitApplication", exp.ToString());
 					}
 
 					StartDownloadListener();
@@ -378,8 +373,7 @@ namespace MelraVia.MT.Android
 					}
 					catch (Exception exp)
 					{
-						string ExceptionMessage = exp.ToString();
-						Log.Debug("MelraviaApp.InitApplication", ExceptionMessage);
+						Log.Debug("MelraviaApp.InitApplication", exp.ToString());
 					}
 
 					o = null;
@@ -391,8 +385,7 @@ namespace MelraVia.MT.Android
 				}
 				catch (Exception exp)
 				{
-					string ExceptionMessage = exp.ToString();
-					Log.Error("MelraviaApp.InitApplication", ExceptionMessage);
+					Log.Error("MelraviaApp.InitApplication", exp.ToString());
 				}
 			}
 		}
@@ -475,7 +468,7 @@ namespace MelraVia.MT.Android
 			// requires OnCreate to have set Instance.
 			Instance.engineInitialized = false;
 
-			Context ctx = (Context)global::Android.App.Application.Context;
+			Context ctx = global::Android.App.Application.Context;
 
 			// CancelCurrent cancels any earlier pending restart intent, so repeated calls leave
 			// only the latest alarm active.
@@ -518,9 +511,7 @@ namespace MelraVia.MT.Android
 
 		void Engine_RebootEvent(object sender, EventArgs e)
 		{
-			string Message = "Please restart the application.";
-
-			Log.Info("MelraViaApp.Engine_RebootEvent", Message);
+			Log.Info("MelraViaApp.Engine_RebootEvent", "Please restart the application.");
 			RestartApp();
 		}
 
@@ -536,8 +527,6 @@ namespace MelraVia.MT.Android
 		{
 			Log.Error("MelraviaApp.Engine_ErrorEvent", ErrorMessage);
 			System.IO.File.AppendAllText(MTApp.Engine.Comm.CFG.LocalLogfile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + ErrorMessage + "\r\n");
-
-			ErrorMessage = string.Empty;
 		}
 
 		void Engine_InactivityEvent(object sender, EventArgs e)

@@ -177,7 +177,7 @@ namespace MelraVia.MT.Android
             }
         }
 
-        private void AddToMenu(String Description, Java.Lang.Object MTOjbect)
+        private void AddToMenu(String Description, Java.Lang.Object menuObject)
         {
             Log.Debug("MenuActivity.AddToMenu", "Starting");
             System.Console.WriteLine(Description);
@@ -187,20 +187,20 @@ namespace MelraVia.MT.Android
                 Button btn = (Button)this.LayoutInflater.Inflate(Resource.Layout.nav_button_template, null);
 
                 btn.SetText(Description, TextView.BufferType.Normal);
-                btn.Tag = MTOjbect;
+                btn.Tag = menuObject;
                 btn.Click += delegate
                 {
                     // The flag is read when the button is clicked, not when it was built, so the
                     // tag must match whatever mode the menu is in then.
                     if (this.ShowingActions)
                     {
-                        var action = ((MTAction)MTOjbect).MelraViaAction;
+                        var action = ((MTAction)menuObject).MelraViaAction;
                         MTApp.Engine.CurrentAction = action;
 
-                        MaterialTrackerEngine.NavigateOption navigo = MTApp.Engine.CanNavigate(action);
+                        MaterialTrackerEngine.NavigateOption navigateOption = MTApp.Engine.CanNavigate(action);
                         // Actions that need a location go to the lookup screen first; all others
                         // open ActionActivity directly.
-                        if (navigo == MaterialTrackerEngine.NavigateOption.ToLookupScreen)
+                        if (navigateOption == MaterialTrackerEngine.NavigateOption.ToLookupScreen)
                         {
                             Intent lookupIntent = new Intent(this, typeof(LookupForMenuActivity));
                             lookupIntent.PutExtra(Constants.INTENT_EXTRA_ACTION_NAME, action.Name);
@@ -221,7 +221,7 @@ namespace MelraVia.MT.Android
                     }
                     else
                     {
-                        Event evt = ((MTEvent)MTOjbect).MelraViaEvent;
+                        Event evt = ((MTEvent)menuObject).MelraViaEvent;
                         MTApp.Engine.SetCurrentEvent(evt);
                         // Events with neither ACTION nor LOOKUP do nothing on click apart from
                         // becoming the current event.
@@ -267,8 +267,7 @@ namespace MelraVia.MT.Android
                     // than an earlier read.
                     MTApp.Engine.ClearCache();
 
-                    Item thing = MTApp.Engine.LocateItem(dataString);
-                    MelraviaApp.Instance.CurrentAsset = thing;
+                    MelraviaApp.Instance.CurrentAsset = MTApp.Engine.LocateItem(dataString);
 
                     StartActivity(typeof(AssetDetailActivity));
                 }

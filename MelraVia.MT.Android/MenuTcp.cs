@@ -106,7 +106,7 @@ namespace MelraVia.MT.Android
                 // Loop to receive all the data sent by the client.
                 while ((i = ClientStream.Read(bytes, 0, bytes.Length)) != 0)
                 {
-                    // Translate data bytes to a ASCII s string.
+                    // Translate data bytes to an ASCII string.
                     // Process the data sent by the client.
                     data = Encoding.ASCII.GetString(bytes, 0, i).ToUpper();
                 }

@@ -64,9 +64,7 @@ namespace MelraVia.MT.Android
         protected override void BackButton_ClickHandler(object sender, System.EventArgs e)
         {
             // Remove custom text in this screen. Temporary fix for the back button mystery that is happening on Galaxy S5
-            var bButton = FindViewById<Button>(Resource.Id.Back);
-            var buttonText = (TextView)bButton;
-            buttonText.Text = BACK_BUTTON;
+            FindViewById<Button>(Resource.Id.Back).Text = BACK_BUTTON;
             // On Android, default behavior of android.support.v7.app.AppCompatActivity.onBackPressed
             // is to move task (us) to the back, if we are root. This is weird on this activity as 
             // users would not expect to see the menu on the back using the back button. Rather, we 
@@ -88,9 +86,7 @@ namespace MelraVia.MT.Android
         {
             // Remove custom text in this screen because
             // we are going to the Election Activity
-            var bButton = FindViewById<Button>(Resource.Id.Back);
-            var buttonText = (TextView)bButton;
-            buttonText.Text = BACK_BUTTON;
+            FindViewById<Button>(Resource.Id.Back).Text = BACK_BUTTON;
 
             StartActivity(typeof(ElectionActivity));
         }
@@ -99,9 +95,7 @@ namespace MelraVia.MT.Android
         {
             // Remove custom text in this screen because
             // we are going to the LocationGroup Activity
-            var bButton = FindViewById<Button>(Resource.Id.Back);
-            var buttonText = (TextView)bButton;
-            buttonText.Text = BACK_BUTTON;
+            FindViewById<Button>(Resource.Id.Back).Text = BACK_BUTTON;
 
             // Start a new activity...  
             StartActivity(typeof(LocationGroupActivity));
@@ -111,9 +105,7 @@ namespace MelraVia.MT.Android
         {
             // Remove custom text in this screen because
             // we are going to the Menu Activity
-            var bButton = FindViewById<Button>(Resource.Id.Back);
-            var buttonText = (TextView)bButton;
-            buttonText.Text = BACK_BUTTON;
+            FindViewById<Button>(Resource.Id.Back).Text = BACK_BUTTON;
 
             StartActivity(typeof(MenuActivity));
         }        
@@ -162,9 +154,7 @@ namespace MelraVia.MT.Android
             Log.Debug("SettingsActivity.InitializeButtons", "Starting");
             try
             {
-                var bButton = FindViewById<Button>(Resource.Id.Back);
-                var buttonText = (TextView)bButton;
-                buttonText.Text = "WELCOME";
+                FindViewById<Button>(Resource.Id.Back).Text = "WELCOME";
 
                 var cLocationButton = FindViewById<Button>(Resource.Id.ChangeLocationButton);
                 cLocationButton.Click += ChangeLocationButton_ClickHandler;

@@ -42,18 +42,18 @@ namespace MelraVia.MT.Android
 				Button install = (Button) FindViewById<Button>(Resource.Id.InstallButton);
 				install.Click += new EventHandler(InstallButton_ClickHandler);
 
-                Button cancel = (Button)FindViewById<Button>(Resource.Id.CancelButton);
+                Button cancel = FindViewById<Button>(Resource.Id.CancelButton);
 				cancel.Click += new EventHandler(CancelButton_ClickHandler);
 
-				ProgressBar downloadProgress = (ProgressBar)FindViewById<ProgressBar>(Resource.Id.DownloadProgress);
+				ProgressBar downloadProgress = FindViewById<ProgressBar>(Resource.Id.DownloadProgress);
 				downloadProgress.Progress = 0;
 				downloadProgress.Visibility = ViewStates.Gone;
 
-				TextView downloadStatus = (TextView)FindViewById<TextView> (Resource.Id.DownloadStatus);
+				TextView downloadStatus = FindViewById<TextView> (Resource.Id.DownloadStatus);
 				downloadStatus.Text = Constants.CheckingForUpdates;
 				downloadStatus.Visibility = ViewStates.Visible;
 
-				TextView downloading = (TextView)FindViewById<TextView> (Resource.Id.Downloading);
+				TextView downloading = FindViewById<TextView> (Resource.Id.Downloading);
 				downloading.Text = string.Empty;
 				downloading.Visibility = ViewStates.Gone;
 				// Called last, after the views are reset, because it may start a download whose
@@ -95,9 +95,9 @@ namespace MelraVia.MT.Android
 		{
 			this.RunOnUiThread (() =>
 				{
-					ProgressBar downloadProgress = (ProgressBar)FindViewById<ProgressBar>(Resource.Id.DownloadProgress);
-					TextView downloadStatus = (TextView)FindViewById<TextView> (Resource.Id.DownloadStatus);
-					TextView downloading = (TextView)FindViewById<TextView> (Resource.Id.Downloading);
+					ProgressBar downloadProgress = FindViewById<ProgressBar>(Resource.Id.DownloadProgress);
+					TextView downloadStatus = FindViewById<TextView> (Resource.Id.DownloadStatus);
+					TextView downloading = FindViewById<TextView> (Resource.Id.Downloading);
 					// A Count of zero means no file is queued yet, so the screen returns to its
 					// "checking" state.
 					if (Count == 0)
@@ -143,7 +143,7 @@ namespace MelraVia.MT.Android
 					else
 					{
 						FindViewById<ProgressBar>(Resource.Id.DownloadProgress).Visibility = ViewStates.Gone;
-						TextView downloadStatus = (TextView)FindViewById<TextView> (Resource.Id.DownloadStatus);
+						TextView downloadStatus = FindViewById<TextView> (Resource.Id.DownloadStatus);
 						downloadStatus.Text = @"There are no updates.";
 
                         Analytics.TrackEvent("Download Details: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + downloadStatus.Text);
@@ -155,7 +155,7 @@ namespace MelraVia.MT.Android
 		{
 			this.RunOnUiThread (() =>
 				{
-					TextView message = (TextView)FindViewById<TextView> (Resource.Id.InstallMessage);
+					TextView message = FindViewById<TextView> (Resource.Id.InstallMessage);
 					message.Text = DisplayMessage;
 
                     Analytics.TrackEvent("Install Status: (" + MelraviaApp.AndroidOSBuildSerial() + ") " + message.Text);
@@ -169,13 +169,13 @@ namespace MelraVia.MT.Android
 		private void InstallButton_ClickHandler(object sender, EventArgs e)
 		{
 			MelraVia.MT.Android.Tasks.DownloadTask.StartInstallTask(new MelraVia.MT.Android.Tasks.DownloadTask.InstallStatusEvent(OnInstallStatusEvent) );
-			Button install = (Button)FindViewById<Button>(Resource.Id.InstallButton);
-			Button cancel = (Button)FindViewById<Button>(Resource.Id.CancelButton);
+			Button install = FindViewById<Button>(Resource.Id.InstallButton);
+			Button cancel = FindViewById<Button>(Resource.Id.CancelButton);
 
 			install.Visibility = ViewStates.Gone;
 			cancel.Visibility = ViewStates.Gone;
 
-			TextView message = (TextView)FindViewById<TextView> (Resource.Id.InstallMessage);
+			TextView message = FindViewById<TextView> (Resource.Id.InstallMessage);
 			message.Text = Constants.WatchAndWait;
 		}
 
@@ -193,8 +193,8 @@ namespace MelraVia.MT.Android
 		{
 			Log.Debug ("SoftwareUpdateActivity.SetupViews", "Starting");
 
-			LinearLayout download = (LinearLayout)FindViewById<LinearLayout>(Resource.Id.DownloadLayout);
-			LinearLayout install = (LinearLayout)FindViewById<LinearLayout> (Resource.Id.InstallLayout);
+			LinearLayout download = FindViewById<LinearLayout>(Resource.Id.DownloadLayout);
+			LinearLayout install = FindViewById<LinearLayout> (Resource.Id.InstallLayout);
 
 			download.Visibility = ViewStates.Gone;
 			install.Visibility = ViewStates.Gone;

@@ -19,9 +19,9 @@ namespace MelraVia.MT.Android
             AppCenter.Start("YOUR_APPCENTER_APP_SECRET", typeof(Analytics), typeof(Crashes));
             SetContentView(Resource.Layout.ViewAdmin);
 
-            var BackImG = FindViewById<ImageButton>(Resource.Id.btnAdminBackRight);
-            BackImG.SetImageResource(Resource.Drawable.backButtonB);
-            BackImG.Click += btnBack_Click;
+            var backButton = FindViewById<ImageButton>(Resource.Id.btnAdminBackRight);
+            backButton.SetImageResource(Resource.Drawable.backButtonB);
+            backButton.Click += btnBack_Click;
 
             var SaveButton = FindViewById<Button>(Resource.Id.btnSASave);
 
@@ -30,15 +30,15 @@ namespace MelraVia.MT.Android
 
         void btnSaveServerAddress_Click(object sender, EventArgs e)
         {
-            EditText txtUrls = FindViewById<EditText>(Resource.Id.txtSAServerAddress);
+            EditText txtServerAddress = FindViewById<EditText>(Resource.Id.txtSAServerAddress);
 
             // A blank or whitespace-only address is rejected. The untrimmed text is what gets
             // stored.
-            if (!string.IsNullOrEmpty(txtUrls.Text.Trim()))
+            if (!string.IsNullOrEmpty(txtServerAddress.Text.Trim()))
             {
                 // The address is held as temporary and passed on to the software update screen,
                 // which then replaces this one.
-                MelraviaApp.TemporaryServerAddress = txtUrls.Text;
+                MelraviaApp.TemporaryServerAddress = txtServerAddress.Text;
 
                 StartActivity(typeof(SoftwareUpdateActivity));
                 Finish();

@@ -27,7 +27,6 @@ namespace MelraVia.MT.Android.Tasks
             // Local paths
 
             localPath = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/data";
-            localDataPath = localPath;
             localDataPath = localPath + "/";
             localPackageFilename = "DownloadPackage.info";
             localPackageFile = localDataPath + localPackageFilename;
@@ -438,7 +437,7 @@ namespace MelraVia.MT.Android.Tasks
         {
             try
             {
-                string TimestampToUse = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/data/LastDownloadCheck.Timestamp";
+                string timestampFile = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/data/LastDownloadCheck.Timestamp";
 
                 string[] lines = {
                     "<?xml version=\"1.0\" encoding=\"utf-8\" ?>",
@@ -450,12 +449,12 @@ namespace MelraVia.MT.Android.Tasks
                 };
                 lines[3] = lines[3].Replace("REPLACEWITHTIMESTAMP", string.Format("{0:yyyy/MM/dd HH:mm:ss}", DateTime.Now));
                 // Remove the file if it already exists
-                if (File.Exists(TimestampToUse))
+                if (File.Exists(timestampFile))
                 {
-                    File.Delete(TimestampToUse);
+                    File.Delete(timestampFile);
                 }
 
-                File.WriteAllLines(TimestampToUse, lines);
+                File.WriteAllLines(timestampFile, lines);
             }
             catch (Exception)
             {
@@ -464,7 +463,7 @@ namespace MelraVia.MT.Android.Tasks
         public static string GetLastDownloadTimestamp()
         {
             string Timestamp = string.Empty;
-            string TimestampToUse = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/data/LastDownloadCheck.Timestamp";
+            string timestampFile = global::Android.OS.Environment.ExternalStorageDirectory.AbsolutePath + "/data/LastDownloadCheck.Timestamp";
             
             return Timestamp;
         }
@@ -485,9 +484,9 @@ namespace MelraVia.MT.Android.Tasks
             {
                 int revisionInstalled = installedVersion.SettingIntValue("Version");
                 int revisionDownloaded = cds.SettingIntValue("Version");
-                isNewer = installedVersion.SettingIntValue("Version") < cds.SettingIntValue("Version");
+                isNewer = revisionInstalled < revisionDownloaded;
                 bool forceInstall = cds.Setting("ForceInstall").Equals("YES", System.StringComparison.OrdinalIgnoreCase);
-                isNewer = isNewer || cds.Setting("ForceInstall").Equals("YES", System.StringComparison.OrdinalIgnoreCase);
+                isNewer = isNewer || forceInstall;
             }
             installedVersion = null;
             return isNewer;
@@ -517,9 +516,7 @@ namespace MelraVia.MT.Android.Tasks
         private int GetVersionOfNewAPK(string filename)
         {
             Log.Debug("DownloadTask.GetVersionOfNewAPK", "Starting");
-            int returnValue = 0;
-
-            returnValue = Application.Context.PackageManager.GetPackageArchiveInfo(filename, 0).VersionCode;
+            int returnValue = Application.Context.PackageManager.GetPackageArchiveInfo(filename, 0).VersionCode;
             Log.Debug("DownloadTask.GetVersionOfNewAPK", $"Exiting. Return value is {returnValue.ToString()}");
             return returnValue;
         }

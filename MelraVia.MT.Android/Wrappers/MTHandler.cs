@@ -24,8 +24,7 @@ namespace MelraVia.MT.Android.Wrappers
 
         public override void HandleMessage(Message msg)
         {
-            int x = msg.What;
-            if ((x == 0) && (alertDialog != null))
+            if ((msg.What == Constants.MESSAGE_DISMISS_DIALOG) && (alertDialog != null))
                 if (alertDialog.IsShowing)
                     alertDialog.Dismiss();
 
