@@ -1,5 +1,5 @@
 -- The device database, AskEDMT3.db3: the build makes it from this file into the app's assets.
--- Every table and column that the data layer (009 DAL.cs) reads and writes, and one tblConfig row.
+-- Every table and column that the data layer (MelraVia.MT.Mobile.Data/DAL.cs) reads and writes, and one tblConfig row.
 CREATE TABLE tblConfig (iDeviceID INT NOT NULL, nName NVARCHAR(50), nServerUri NVARCHAR(255), DefaultElectionID INT NULL, DataVersion NVARCHAR(10) NULL, SchemaVersion NVARCHAR(10) NULL);
 INSERT INTO tblConfig (iDeviceID, nName, nServerUri, DefaultElectionID, DataVersion, SchemaVersion) VALUES (0, 'MT', '', NULL, '1.0', '1.0');
 
