@@ -12,7 +12,6 @@ namespace MelraVia.MT.Android
     using ZXing;
     using System.Collections.Generic;
 	using global::Android.Media;
-	using MelraVia.MT.Mobile.Data;
     using global::Android.Util;
     using MelraVia.MT.Shared;
     using MelraVia.MT.Mobile.Data;
