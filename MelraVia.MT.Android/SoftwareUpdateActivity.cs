@@ -39,7 +39,7 @@ namespace MelraVia.MT.Android
 			{
 				SetContentView (Resource.Layout.SoftwareUpdateScreen);
 
-				Button install = (Button) FindViewById<Button>(Resource.Id.InstallButton);
+				Button install = FindViewById<Button>(Resource.Id.InstallButton);
 				install.Click += new EventHandler(InstallButton_ClickHandler);
 
                 Button cancel = FindViewById<Button>(Resource.Id.CancelButton);
